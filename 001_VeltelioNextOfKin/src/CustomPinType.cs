@@ -1,0 +1,11 @@
+namespace Veltelio.NextOfKin
+{
+    public enum CustomPinType
+    {
+        Black,
+        Blue,
+        Red,
+        Yellow,
+        Green
+    }
+}

@@ -1,0 +1,9 @@
+namespace Veltelio.NextOfKin
+{
+    public interface IPage
+    {
+        void Start();
+
+        void Stop();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Veltelio.NextOfKin
+{
+    public interface IPushNotificationService
+    {
+        void RegisterForPushNotifications();
+
+        void UnregisterFromPushNotifications();
+    }
+}

@@ -1,0 +1,94 @@
+using IdentityModel.Client;
+using IdentityModel.Jwk;
+using IdentityModel.OidcClient;
+using System;
+using System.Threading.Tasks;
+using Xamarin.Essentials;
+
+namespace Veltelio.NextOfKin
+{
+	public class IdPortenAuthenticationManager
+	{
+		#region Properties
+
+		private const string AuthorizeEndpointUrl = "https://oidc.difi.no/idporten-oidc-provider/authorize";
+		private const string TokenEndpointUrl = "https://oidc.difi.no/idporten-oidc-provider/token";
+
+		#endregion
+
+
+		#region Methods
+
+		private async Task<string> AuthenticateAsync(string url)
+		{
+			var authenticationResult = await WebAuthenticator.AuthenticateAsync(new Uri(url), new Uri(AuthenticationManager.CallbackUrl));
+
+			string code = null;
+			string state = null;
+
+			if (authenticationResult != null && authenticationResult.Properties != null)
+			{
+				if (authenticationResult.Properties.ContainsKey("code"))
+					code = authenticationResult.Properties["code"];
+
+				if (authenticationResult.Properties.ContainsKey("state"))
+					state = authenticationResult.Properties["state"];
+			}
+
+			return AuthenticationManager.CallbackUrl + "#code=" + code + "&state=" + state;
+		}
+
+		#endregion
+
+
+		#region Event methods
+
+		public event EventHandler<LoginResult> AuthenticationCompleted;
+
+		public async Task AuthenticateAsync()
+		{
+			// Setup OIDC
+			var options = new OidcClientOptions
+			{
+				Authority = "https://oidc.difi.no/idporten-oidc-provider/",
+				ClientId = "",
+				LoadProfile = false,
+				RedirectUri = AuthenticationManager.CallbackUrl,
+				Scope = "openid",
+				ProviderInformation = new ProviderInformation
+				{
+					IssuerName = "https://oidc.difi.no/idporten-oidc-provider/",
+					AuthorizeEndpoint = AuthorizeEndpointUrl,
+					TokenEndpoint = TokenEndpointUrl,
+					KeySet = new JsonWebKeySet()
+				},
+				Policy = new Policy()
+				{
+					RequireIdentityTokenSignature = false
+				}
+			};
+
+			var oidcClient = new OidcClient(options);
+
+			// Prepares the login operation
+			var state = await oidcClient.PrepareLoginAsync();
+
+			// Authenticate on browser
+			var url = await AuthenticateAsync(state.StartUrl);
+
+			// Checks if result is an error
+			var result = new AuthorizeResponse(url);
+			LoginResult loginResult;
+
+			if (result.IsError)
+				loginResult = new LoginResult(result.Error, result.ErrorDescription);
+			else
+				loginResult = await oidcClient.ProcessResponseAsync(url, state);
+
+			// Let subscribers know that login is completed
+			AuthenticationCompleted?.Invoke(this, loginResult);
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,8 @@
+namespace Veltelio.NextOfKin
+{
+    public enum NotificationType
+    {
+        Sms,
+        Email
+    }
+}
