@@ -124,8 +124,7 @@ namespace Veltelio.NextOfKin
 
         private void InitializeDays()
         {
-            // Index 0 is Monday, matching the order of the WarningOn flags, not the order of
-            // DayNName.
+            // Index 0 is Monday, matching the order of the WarningOn flags and of DayNName.
             WarningOnDays = new[]
             {
                 Model.WarningOnMonday,

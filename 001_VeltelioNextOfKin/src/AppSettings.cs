@@ -57,6 +57,15 @@ emyPxgcYxn/eR44/KJ4EBs+lVDR3veyJm+kXQ99b21/+jh5Xos1AnX5iItreGCc=
 			set => Preferences.Set(nameof(ApiHost), value, SharedPreferencesName);
 		}
 
+		/// <summary>
+		/// ID-porten's base URL; its authorize and token endpoints lie under it.
+		/// </summary>
+		public static string IdPortenEndpointUrl
+		{
+			get => Preferences.Get(nameof(IdPortenEndpointUrl), Config.IdPortenEndpointUrl, SharedPreferencesName);
+			set => Preferences.Set(nameof(IdPortenEndpointUrl), value, SharedPreferencesName);
+		}
+
 		public static bool IsDebugEnabled
 		{
 			get => Preferences.Get(nameof(IsDebugEnabled), false, SharedPreferencesName);

@@ -23,7 +23,7 @@ namespace Veltelio.NextOfKin
             VerifyCommand = new Command(async () => await VerifyAsync().ConfigureAwait(false));
             // Back returns to login with the host and user name filled in again, so they need not
             // be typed a second time.
-            BackCommand = new Command(() => Device.BeginInvokeOnMainThread(() => App.Current.SetLoginAsMainPage(_user?.ApiHost, _user?.Username)));
+            BackCommand = new Command(() => Xamarin.Forms.Device.BeginInvokeOnMainThread(() => App.Current.SetLoginAsMainPage(_user?.ApiHost, _user?.Username)));
         }
 
         private string _code;
@@ -133,7 +133,7 @@ namespace Veltelio.NextOfKin
             // Credentials are stored and App.User set only after the server accepted the code.
             await StoreUserAsync().ConfigureAwait(false);
 
-            Device.BeginInvokeOnMainThread(() => App.Current.SetPrivacyPolicyAsMainPage());
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => App.Current.SetPrivacyPolicyAsMainPage());
 
             IsBusy = false;
         }

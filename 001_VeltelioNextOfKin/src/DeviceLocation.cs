@@ -11,6 +11,9 @@ namespace Veltelio.NextOfKin
 		[JsonProperty(PropertyName = "tranId")]
 		public string Id { get; set; }
 
+		[JsonProperty(PropertyName = "deviceSNNum")]
+		public string DeviceSerialNumber { get; set; }
+
 		[JsonProperty(PropertyName = "posTime")]
 		[JsonConverter(typeof(EpochDateTimeConverter))]
 		public DateTime? Time { get; set; }

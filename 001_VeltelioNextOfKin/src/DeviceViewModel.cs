@@ -175,6 +175,8 @@ namespace Veltelio.NextOfKin
 			}
 		}
 
+		public CustomPin ToCustomPin() => new CustomPin(Model);
+
 		protected override void OnPropertyChanged([CallerMemberName] string propertyName = "")
 		{
 			base.OnPropertyChanged(propertyName);

@@ -11,8 +11,8 @@ namespace Veltelio.NextOfKin
 	{
 		#region Properties
 
-		private const string AuthorizeEndpointUrl = "https://oidc.difi.no/idporten-oidc-provider/authorize";
-		private const string TokenEndpointUrl = "https://oidc.difi.no/idporten-oidc-provider/token";
+		private static string AuthorizeEndpointUrl => AppSettings.IdPortenEndpointUrl + "authorize";
+		private static string TokenEndpointUrl => AppSettings.IdPortenEndpointUrl + "token";
 
 		#endregion
 
@@ -50,14 +50,14 @@ namespace Veltelio.NextOfKin
 			// Setup OIDC
 			var options = new OidcClientOptions
 			{
-				Authority = "https://oidc.difi.no/idporten-oidc-provider/",
+				Authority = AppSettings.IdPortenEndpointUrl,
 				ClientId = "",
 				LoadProfile = false,
 				RedirectUri = AuthenticationManager.CallbackUrl,
 				Scope = "openid",
 				ProviderInformation = new ProviderInformation
 				{
-					IssuerName = "https://oidc.difi.no/idporten-oidc-provider/",
+					IssuerName = AppSettings.IdPortenEndpointUrl,
 					AuthorizeEndpoint = AuthorizeEndpointUrl,
 					TokenEndpoint = TokenEndpointUrl,
 					KeySet = new JsonWebKeySet()

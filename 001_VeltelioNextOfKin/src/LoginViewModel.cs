@@ -27,7 +27,7 @@ namespace Veltelio.NextOfKin
 		{
 			IsRemember = true;
 			// A blank host falls back to the default API host.
-			Host = string.IsNullOrWhiteSpace(apiHost) ? "api.service.example" : apiHost;
+			Host = string.IsNullOrWhiteSpace(apiHost) ? Config.ApiHost : apiHost;
 			if (!string.IsNullOrWhiteSpace(username))
 				Username = username;
 			LoginCommand = new Command(async () => await LoginAsync().ConfigureAwait(false));
@@ -209,7 +209,7 @@ namespace Veltelio.NextOfKin
 				return;
 			}
 			var authType = authenticationResult.AuthenticationType;
-			if (authType == AuthenticationType.None)
+			if (authType == AuthenticationType.Password)
 			{
 				await StoreUserAsync().ConfigureAwait(false);
 				Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>

@@ -49,7 +49,7 @@ namespace Veltelio.NextOfKin
                     {
                         await AuthenticationManager.SignOutAsync().ConfigureAwait(false);
 
-                        Device.BeginInvokeOnMainThread(() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             App.Current.SetLoginAsMainPage();
                         });

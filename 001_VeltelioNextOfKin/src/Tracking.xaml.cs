@@ -137,13 +137,13 @@ namespace Veltelio.NextOfKin
 
                 if (position != null)
                 {
-                    // When the position service gives no accuracy, 20.0 is used.
+                    // When the position service gives no accuracy (0), 20.0 is used.
                     _userPin = new CustomPin(new DeviceLocation
                     {
                         DeviceSerialNumber = App.UserSettings.IMEI,
                         Latitude = position.Latitude,
                         Longitude = position.Longitude,
-                        Accuracy = position.Accuracy ?? 20.0D,
+                        Accuracy = position.Accuracy > 0 ? position.Accuracy : 20.0D,
                         Time = DateTime.UtcNow
                     }, AppResources.Person);
 
@@ -162,7 +162,7 @@ namespace Veltelio.NextOfKin
 
             // The device pin is rebuilt only when the model's timestamp is newer than the pin's,
             // so repeated refreshes with unchanged data keep the same pin and don't move the map.
-            if (_devicePin == null || _devicePin.PositionTime < _deviceViewModel.Model.Timestamp)
+            if (_devicePin == null || _devicePin.PositionTime < _deviceViewModel.Model.PositionTime)
             {
                 _devicePin = _deviceViewModel.ToCustomPin();
 

@@ -7,5 +7,6 @@ namespace Veltelio.NextOfKin
 		public string CultureName { get; set; }
 		public bool PrivacyPolicyAccepted { get; set; }
 		public MapType? MapType { get; set; }
+		public string IMEI { get; set; }
 	}
 }
