@@ -77,7 +77,7 @@ namespace Veltelio.NextOfKin.Droid
         /// </summary>
         private CustomPin GetCustomPin(LatLng coordinate)
         {
-            var position = new Position(coordinate.Latitude, coordinate.Longitude);
+            var position = new Xamarin.Forms.Maps.Position(coordinate.Latitude, coordinate.Longitude);
 
             var pin = _pins.FirstOrDefault(x => x.Pin.Position == position);
 
@@ -172,16 +172,16 @@ namespace Veltelio.NextOfKin.Droid
 
             switch (pin.PinType)
             {
-                case CustomPinType.Start:
+                case CustomPinType.Red:
                     iconResId = 2131165610;
                     break;
-                case CustomPinType.End:
+                case CustomPinType.Yellow:
                     iconResId = 2131165611;
                     break;
-                case CustomPinType.Position:
+                case CustomPinType.Green:
                     iconResId = 2131165609;
                     break;
-                case CustomPinType.Route:
+                case CustomPinType.Black:
                     iconResId = 2131165304;
                     // Route and default markers are centred on the point and never open an info
                     // window.
@@ -420,7 +420,7 @@ namespace Veltelio.NextOfKin.Droid
             if (pin == null)
                 return null;
 
-            if (pin.PinType is CustomPinType.Default or CustomPinType.Route)
+            if (pin.PinType is CustomPinType.Blue or CustomPinType.Black)
                 return null;
 
             var address = pin.Pin.Address;

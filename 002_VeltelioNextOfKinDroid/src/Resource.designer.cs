@@ -3,7 +3,6 @@
 namespace Veltelio.NextOfKin.Droid {
 	
 	
-	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "12.1.99.123")]
 	public partial class Resource {
 		
 		static Resource() {

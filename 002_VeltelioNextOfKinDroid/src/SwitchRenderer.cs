@@ -6,7 +6,7 @@ using Veltelio.NextOfKin.Droid;
 using Xamarin.Forms.Platform.Android;
 using Switch = Xamarin.Forms.Switch;
 
-
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Switch), typeof(Veltelio.NextOfKin.Droid.SwitchRenderer))]
 
 namespace Veltelio.NextOfKin.Droid
 {

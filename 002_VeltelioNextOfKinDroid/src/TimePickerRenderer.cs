@@ -5,6 +5,7 @@ using Android.Views;
 using Veltelio.NextOfKin.Droid;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.TimePicker), typeof(Veltelio.NextOfKin.Droid.TimePickerRenderer))]
 namespace Veltelio.NextOfKin.Droid
 {
     public class TimePickerRenderer : Xamarin.Forms.Platform.Android.TimePickerRenderer
