@@ -188,7 +188,7 @@ namespace Veltelio.NextOfKin
                 if (source > -1)
                 {
                     var destination = Items.Count - disabledItemsCount;
-                    if ((destination > 0) && (destination < Items.Count))
+                    if ((destination >= 0) && (destination < Items.Count))
                     {
                         Items.Move(source, destination);
                     }

@@ -140,6 +140,8 @@ namespace Veltelio.NextOfKin
 
         private async System.Threading.Tasks.Task StoreUserAsync()
         {
+            // The push token is registered under this identifier, as after a password login.
+            AppSettings.GuiId = Guid.NewGuid().ToString("N");
             if (_isRemember)
             {
                 await UserCredentialsManager.StoreCredentialsAsync(_user).ConfigureAwait(false);

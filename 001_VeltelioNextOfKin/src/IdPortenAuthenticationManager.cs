@@ -35,6 +35,9 @@ namespace Veltelio.NextOfKin
 					state = authenticationResult.Properties["state"];
 			}
 
+			if (authenticationResult?.Properties?.ContainsKey("error") == true)
+				return AuthenticationManager.CallbackUrl + "#error=" + Uri.EscapeDataString(authenticationResult.Properties["error"]);
+
 			return AuthenticationManager.CallbackUrl + "#code=" + code + "&state=" + state;
 		}
 

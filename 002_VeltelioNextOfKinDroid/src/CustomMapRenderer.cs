@@ -364,7 +364,7 @@ namespace Veltelio.NextOfKin.Droid
         private void OnInfoWindowClick(object sender, GoogleMap.InfoWindowClickEventArgs e)
         {
             // Tapping an info window copies "latitude, longitude" to the clipboard.
-            Clipboard.SetTextAsync(e.Marker.Position.Latitude + ", " + e.Marker.Position.Longitude);
+            Clipboard.SetTextAsync(FormattableString.Invariant($"{e.Marker.Position.Latitude}, {e.Marker.Position.Longitude}"));
         }
         #endregion
 

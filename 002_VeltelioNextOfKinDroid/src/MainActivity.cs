@@ -24,8 +24,8 @@ namespace Veltelio.NextOfKin.Droid
             Xamarin.FormsMaps.Init(this, savedInstanceState);
 
             PushNotificationService.Initialize(this);
-            // Kept before the app sets its own language, so a reset can return to the phone's.
-            GlobalizationService.DefaultLocale = Java.Util.Locale.Default;
+            // Kept once, before the app sets its own language, so a reset can return to the phone's.
+            GlobalizationService.DefaultLocale ??= Java.Util.Locale.Default;
             App.IsSmallScreen = Resources.DisplayMetrics.WidthPixels / Resources.DisplayMetrics.Density < 360;
 
             // Registered before the app starts, as App's constructor may already use them.

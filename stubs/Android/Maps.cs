@@ -118,10 +118,11 @@ namespace Android.Gms.Maps.Model
 		/// <summary>The open info window's view, from the map's adapter.</summary>
 		public Android.Views.View InfoWindow { get; private set; }
 
-		/// <summary>As the map does: the adapter's window, else its contents, else the title and snippet.</summary>
+		/// <summary>As the map does (one window open at a time): the adapter's window, else its contents, else the title and snippet.</summary>
 		public void ShowInfoWindow()
 		{
 			var adapter = _map.InfoWindowAdapter;
+			_map.Markers.ForEach(m => m.HideInfoWindow());
 			InfoWindow = adapter?.GetInfoWindow(this) ?? adapter?.GetInfoContents(this);
 			IsInfoWindowShown = InfoWindow != null || Title != null;
 		}

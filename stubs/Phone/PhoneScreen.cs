@@ -376,7 +376,7 @@ namespace Phone
 			switch (e)
 			{
 				case Label l: return l.Text ?? l.FormattedText?.ToString();
-				case Image i: return i.Source is FileImageSource f ? "[" + f.File + "]" : i.Source is UriImageSource u ? "[" + u.Uri + "]" : "";
+				case Image i: return i.Source is FileImageSource f ? "[" + f.File + "]" : i.Source is UriImageSource u ? "[" + u.Uri + "]" : i.Source is StreamImageSource ? "[photo]" : "";
 				case Switch s: return s.IsToggled ? "(on)" : "(off)";
 				case Button b: return "";
 			}

@@ -53,6 +53,7 @@ namespace Veltelio.NextOfKin.Tests
 		/// </summary>
 		public string Reset(params (string Key, string Value)[] extras)
 		{
+			Close();
 			foreach (var path in new[] { Path.Combine(Home, "secure.json"), Path.Combine(Home, "prefs") })
 				if (File.Exists(path)) File.Delete(path); else if (Directory.Exists(path)) Directory.Delete(path, true);
 			if (Directory.Exists(Path.Combine(Home, "data")))
@@ -149,12 +150,35 @@ namespace Veltelio.NextOfKin.Tests
 			return directory.FullName;
 		}
 
+		/// <summary>
+		/// Closes the app's open activities, as clearing its data stops it, so Reset starts it afresh.
+		/// </summary>
+		private void Close()
+		{
+			if (Phone == null)
+				return;
+			using (var done = new ManualResetEventSlim())
+			{
+				Android.OS.Looper.Post(() => { Android.App.ActivityThread.Activities.ToList().ForEach(a => a.Finish()); done.Set(); });
+				done.Wait();
+			}
+		}
+
 		public void Dispose()
 		{
 			_server.Kill(true);
 			_server.Dispose();
 			if (Directory.Exists(Home))
 				Directory.Delete(Home, true);
+		}
+
+		/// <summary>
+		/// The app closed and started again from its icon with what it has stored (a cold start).
+		/// </summary>
+		public string Restart(params (string Key, string Value)[] extras)
+		{
+			Close();
+			return Launch(extras);
 		}
 	}
 }
