@@ -62,16 +62,17 @@ namespace Veltelio.NextOfKin
 			}
 		}
 
-		private async Task<string> SendAsync(HttpMethod method, string path, HttpContent content = null)
+		private async Task<byte[]> SendAsync(HttpMethod method, string path, HttpContent content = null)
 		{
 			using (var request = new HttpRequestMessage(method, path) { Content = content })
 			using (var response = await _client.SendAsync(request).ConfigureAwait(false))
 			{
-				var text = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+				var bytes = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
 				Logger.Debug($"ApiService: {method} {path} -> {(int)response.StatusCode}", !response.IsSuccessStatusCode);
 
 				if (!response.IsSuccessStatusCode)
 				{
+					var text = Encoding.UTF8.GetString(bytes);
 					string message = null;
 					try
 					{
@@ -84,19 +85,24 @@ namespace Veltelio.NextOfKin
 					throw new ApiException((int)response.StatusCode, message);
 				}
 
-				return text;
+				return bytes;
 			}
+		}
+
+		private async Task<string> SendTextAsync(HttpMethod method, string path, HttpContent content = null)
+		{
+			return Encoding.UTF8.GetString(await SendAsync(method, path, content).ConfigureAwait(false));
 		}
 
 		private async Task<T> GetAsync<T>(string path)
 		{
-			var text = await SendAsync(HttpMethod.Get, path).ConfigureAwait(false);
+			var text = await SendTextAsync(HttpMethod.Get, path).ConfigureAwait(false);
 			return string.IsNullOrEmpty(text) ? default : JsonConvert.DeserializeObject<T>(text);
 		}
 
 		private Task<string> PostAsync(string path, object value = null)
 		{
-			return SendAsync(HttpMethod.Post, path, value == null ? null : new StringContent(JsonConvert.SerializeObject(value), Encoding.UTF8, "application/json"));
+			return SendTextAsync(HttpMethod.Post, path, value == null ? null : new StringContent(JsonConvert.SerializeObject(value), Encoding.UTF8, "application/json"));
 		}
 
 		private static string Escape(string value) => Uri.EscapeDataString(value ?? string.Empty);
@@ -135,17 +141,7 @@ namespace Veltelio.NextOfKin
 
 		public Task<DeviceEventLog[]> GetDeviceEventLogsAsync(string deviceSerialNumber, string culture) => GetAsync<DeviceEventLog[]>($"devices/{Escape(deviceSerialNumber)}/logs?culture={Escape(culture)}");
 
-		public async Task<byte[]> GetImageAsync(string deviceSerialNumber)
-		{
-			var path = $"devices/{Escape(deviceSerialNumber)}/image";
-			using (var response = await _client.GetAsync(path).ConfigureAwait(false))
-			{
-				Logger.Debug($"ApiService: GET {path} -> {(int)response.StatusCode}", !response.IsSuccessStatusCode);
-				if (!response.IsSuccessStatusCode)
-					throw new ApiException((int)response.StatusCode);
-				return await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-			}
-		}
+		public Task<byte[]> GetImageAsync(string deviceSerialNumber) => SendAsync(HttpMethod.Get, $"devices/{Escape(deviceSerialNumber)}/image");
 
 		public Task UploadImageAsync(string deviceSerialNumber, byte[] bytes)
 		{

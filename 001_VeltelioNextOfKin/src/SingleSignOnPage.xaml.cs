@@ -64,7 +64,6 @@ namespace Veltelio.NextOfKin
             try
             {
                 var user = await AuthenticationManager.SingleSignOnAsync(_host, provider.Model.RequestNokUrl ?? provider.Model.RequestUrl).ConfigureAwait(false);
-                user.ApiHost = user.ApiHost ?? _host;
                 // Stored like a password login with Remember on.
                 AppSettings.GuiId = Guid.NewGuid().ToString("N");
                 await UserCredentialsManager.StoreCredentialsAsync(user).ConfigureAwait(false);
