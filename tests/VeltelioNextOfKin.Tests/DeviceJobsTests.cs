@@ -121,6 +121,8 @@ namespace Veltelio.NextOfKin.Tests
 			Assert.Equal("23:00", (string)rule["warnTimeFrom"]);
 			Assert.True((bool)rule["manDownWarnRecipient"]);
 
+			// The list reloads once more as it appears again; a toggle before that lands on the replaced row.
+			_phone.Do("wait 2");
 			_phone.Do("toggle " + (_phone.N("Night shift") + 1), "23:30 (off)");
 			Assert.EndsWith("23:30 (off)", _phone.Phone.Text.Split('\n').Last(x => x.Contains("[row]")));
 			Assert.DoesNotContain(Rules("VT-1001"), x => (string)x["givenName"] == "Night shift");
