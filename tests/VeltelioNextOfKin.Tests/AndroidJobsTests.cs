@@ -80,8 +80,7 @@ namespace Veltelio.NextOfKin.Tests
 			_phone.Tap("Accept", "Home unit");
 			Assert.True(Until(() => Token() == FirebaseMessaging.Instance.Token), "token not registered");
 
-			_phone.Do("push message=\"Home unit is offline\" title=Offline deviceSNNum=VT-1003 notId=601 logTypeId=6", "notification");
-			Assert.Contains("Offline: Home unit is offline [status_offline]", _phone.Phone.Text);
+			_phone.Do("push message=\"Home unit is offline\" title=Offline deviceSNNum=VT-1003 notId=601 logTypeId=6", "Offline: Home unit is offline [status_offline]");
 			Assert.True(Until(() => Received("sms", 601)), "no receipt");
 			Assert.Contains("VT-1003", _phone.Do("notify " + System.Text.RegularExpressions.Regex.Match(_phone.Phone.Text, @"notification (\d+): Offline").Groups[1].Value, "Tracking"));
 			Assert.DoesNotContain("Home unit is offline", _phone.Phone.Text);

@@ -89,7 +89,7 @@ namespace Veltelio.NextOfKin.Tests
 			_phone.Do("gps 60.4000 5.3300 15", "Show low quality position");
 
 			_phone.Do("back", "Home unit");
-			Assert.DoesNotContain("[button]", _phone.Tap("Home unit", "[device9.png]"));
+			Assert.DoesNotContain("[button]", _phone.Tap("Home unit", "[tab*] Tracking\n  2. [tab] Logs"));
 			_phone.Do("back", "Grandpa's button");
 			var screen = _phone.Tap("Grandpa's button", "button_camera.png");
 			Assert.DoesNotContain("[map", screen);
@@ -116,7 +116,7 @@ namespace Veltelio.NextOfKin.Tests
 			_phone.Do("ok");
 			_phone.Do($"type {_phone.N("[time]") + 1} 23:30");
 			_phone.Do("toggle " + _phone.N("[switch off]"));
-			_phone.Tap("Save", "Night shift");
+			_phone.Tap("Save", "[row] Night shift");
 			var rule = Rules("VT-1001").Single(x => (string)x["givenName"] == "Night shift");
 			Assert.Equal("23:00", (string)rule["warnTimeFrom"]);
 			Assert.True((bool)rule["manDownWarnRecipient"]);
@@ -284,7 +284,8 @@ namespace Veltelio.NextOfKin.Tests
 				Assert.Equal(!read, _phone.Phone.WaitFor("Unknown notification", 3));
 				if (!read)
 					_phone.Do("ok");
-				Assert.True(_phone.Phone.WaitFor("VT-1002"), _phone.Phone.Text);
+				Assert.True(_phone.Phone.WaitFor("[tab*] Tracking"), _phone.Phone.Text);
+				Assert.Contains("VT-1002", _phone.Phone.Text);
 				Assert.Null(model.SelectedItem);
 				Assert.False(model.SelectedItemIsBusy);
 			}

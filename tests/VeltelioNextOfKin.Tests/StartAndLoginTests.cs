@@ -44,11 +44,12 @@ namespace Veltelio.NextOfKin.Tests
 			Assert.Contains("== Login ==", _phone.Reset());
 			_phone.SignIn();
 			Menu("Settings", "Language");
-			_phone.Do($"pick {_phone.N("[picker]")} 2", "svenska");
+			_phone.Do($"pick {_phone.N("[picker]")} 2", "Language: svenska");
 			Assert.Contains("== Devices ==", _phone.Restart());
 			Assert.Equal("sv-SE", GlobalizationService.CurrentCulture.Name);
 			_phone.Restart(("DeviceSerialNumber", "VT-1002"));
-			Assert.True(_phone.Phone.WaitFor("Tracker One", 15), _phone.Phone.Text);
+			Assert.True(_phone.Phone.WaitFor("[tab*]", 15), _phone.Phone.Text);
+			Assert.Contains("Tracker One", _phone.Phone.Text);
 		}
 
 		[Fact]
@@ -102,7 +103,7 @@ namespace Veltelio.NextOfKin.Tests
 			_phone.Do($"type {_phone.N("Code")} 654321");
 			_phone.Tap("Verify", "The code you entered is not valid");
 			_phone.Do("ok");
-			Assert.Contains("Username: sms", _phone.Tap("Back", "== Login =="));
+			_phone.Tap("Back", "Username: sms");
 		}
 
 		[Theory]
