@@ -18,7 +18,6 @@ namespace Android
 		{
 			public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
 			public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
-			public const string Camera = "android.permission.CAMERA";
 		}
 	}
 }
@@ -26,7 +25,7 @@ namespace Android
 namespace Android.Content.PM
 {
 	public enum Permission { Denied = -1, Granted = 0 }
-	public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
+	public enum LaunchMode { SingleTop = 1 }
 }
 
 namespace Android.Content.Res
@@ -58,18 +57,15 @@ namespace Android.Content.Res
 namespace Android.Content
 {
 	[Flags]
-	public enum ActivityFlags { ClearTop = 0x4000000, NewTask = 0x10000000, SingleTop = 0x20000000 }
+	public enum ActivityFlags { ClearTop = 0x4000000, NewTask = 0x10000000 }
 
 	public class Context : Java.Lang.Object
 	{
 		public const string LocationService = "location";
-		public const string NotificationService = "notification";
 		public Resources Resources => App.ActivityThread.Resources;
 		public string PackageName => App.ActivityThread.PackageName;
 		public AssetManager Assets { get; } = new AssetManager();
-		public Context ApplicationContext => App.Application.Context;
-		public object GetSystemService(string name) =>
-			name == LocationService ? Locations.LocationManager.Instance : name == NotificationService ? App.NotificationManager.Instance : (object)null;
+		public object GetSystemService(string name) => name == LocationService ? Locations.LocationManager.Instance : null;
 		public void StartActivity(Intent intent) => App.ActivityThread.Start(intent);
 		public Context CreateConfigurationContext(Configuration configuration) => this;
 	}
@@ -100,29 +96,25 @@ namespace Android.App
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class ActivityAttribute : Attribute
 	{
-		public string Label { get; set; }
-		public string Theme { get; set; }
-		public string Icon { get; set; }
-		public bool MainLauncher { get; set; }
+		public string Theme;
+		public bool MainLauncher;
 		public bool NoHistory { get; set; }
-		public bool Exported { get; set; }
+		public bool Exported;
 		public LaunchMode LaunchMode { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class ServiceAttribute : Attribute
 	{
-		public bool Exported { get; set; }
+		public bool Exported;
 	}
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class IntentFilterAttribute : Attribute
 	{
-		public IntentFilterAttribute(string[] actions) { Actions = actions; }
-		public string[] Actions { get; }
-		public string[] Categories { get; set; }
-		public string DataHost { get; set; }
-		public string DataScheme { get; set; }
+		public IntentFilterAttribute(string[] actions) { }
+		public string[] Categories;
+		public string DataHost, DataScheme;
 	}
 
 	public class Application : Context
@@ -139,19 +131,14 @@ namespace Android.App
 		protected virtual void OnCreate(Bundle savedInstanceState) { }
 		protected virtual void OnStart() { }
 		protected virtual void OnResume() { }
-		protected virtual void OnPause() { }
-		protected virtual void OnDestroy() { }
 		protected virtual void OnNewIntent(Intent intent) { }
 		public virtual void OnBackPressed() => Finish();
-		public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
-		public void RunOnUiThread(Action action) => Looper.Post(action);
 		public void Finish()
 		{
 			if (IsFinishing)
 				return;
 			IsFinishing = true;
 			ActivityThread.Activities.Remove(this);
-			OnDestroy();
 		}
 
 		internal void Launch(Intent intent, bool isNew)
@@ -160,7 +147,6 @@ namespace Android.App
 			else OnNewIntent(intent);
 			OnResume();
 		}
-		internal void Pause() => OnPause();
 	}
 
 	/// <summary>The phone's side of the app process: reads the manifest and resources, keeps the activity stack.</summary>
@@ -173,9 +159,9 @@ namespace Android.App
 		public static Activity Top => Activities.LastOrDefault();
 
 		/// <summary>Loads AndroidManifest.xml and Resources/drawable from the app folder; drawable ids from the app's Resource.Drawable.</summary>
-		public static void Attach(Assembly app, string folder = null)
+		public static void Attach(Assembly app)
 		{
-			folder ??= AppContext.BaseDirectory;
+			var folder = AppContext.BaseDirectory;
 			XNamespace android = "http://schemas.android.com/apk/res/android";
 			var manifest = XDocument.Load(Path.Combine(folder, "AndroidManifest.xml")).Root;
 			PackageName = (string)manifest.Attribute("package");
@@ -197,7 +183,7 @@ namespace Android.App
 		{
 			var top = Top;
 			var existing = Activities.LastOrDefault(a => a.GetType() == intent.Component);
-			var singleTop = intent.Flags.HasFlag(ActivityFlags.SingleTop) || intent.Component.GetCustomAttribute<ActivityAttribute>()?.LaunchMode == LaunchMode.SingleTop;
+			var singleTop = intent.Component.GetCustomAttribute<ActivityAttribute>()?.LaunchMode == LaunchMode.SingleTop;
 			if (existing != null && intent.Flags.HasFlag(ActivityFlags.ClearTop))
 			{
 				foreach (var above in Activities.Skip(Activities.IndexOf(existing) + 1).ToList())
@@ -209,7 +195,6 @@ namespace Android.App
 				}
 				existing.Finish();
 			}
-			top?.Pause();
 			if (top != null && !top.IsFinishing && top.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true)
 				top.Finish();
 			var activity = (Activity)Activator.CreateInstance(intent.Component);
@@ -219,7 +204,7 @@ namespace Android.App
 	}
 
 	[Flags]
-	public enum PendingIntentFlags { UpdateCurrent = 0x8000000, Mutable = 0x2000000, Immutable = 0x4000000 }
+	public enum PendingIntentFlags { UpdateCurrent = 0x8000000, Mutable = 0x2000000 }
 
 	public class PendingIntent : Java.Lang.Object
 	{
@@ -228,24 +213,21 @@ namespace Android.App
 		public void Send() => Application.Context.StartActivity(Intent);
 	}
 
-	public enum NotificationImportance { Default = 3, High = 4, Max = 5 }
-	public enum NotificationVisibility { Private = 0, Public = 1 }
+	public enum NotificationImportance { Max = 5 }
+	public enum NotificationVisibility { Public = 1 }
 
 	public class NotificationChannel : Java.Lang.Object
 	{
-		public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; Name = name; Importance = importance; }
+		public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; }
 		public string Id { get; }
-		public string Name { get; }
-		public NotificationImportance Importance { get; }
-		public NotificationVisibility LockscreenVisibility { get; set; }
+		public NotificationVisibility LockscreenVisibility { set { } }
 		public void SetBypassDnd(bool bypass) { }
 		public void SetShowBadge(bool show) { }
 	}
 
 	public class Notification : Java.Lang.Object
 	{
-		public string ContentTitle, ContentText, ChannelId;
-		public int SmallIcon, Priority;
+		public string ContentTitle, ContentText;
 		public Android.Graphics.Bitmap LargeIcon;
 		public PendingIntent ContentIntent;
 		public bool AutoCancel;

@@ -156,7 +156,6 @@ namespace Xamarin.Forms.Platform.Android
 
 	public interface IVisualElementRenderer : IRegisterable
 	{
-		VisualElement Element { get; }
 		AView View { get; }
 		void SetElement(VisualElement element);
 	}
@@ -183,7 +182,6 @@ namespace Xamarin.Forms.Platform.Android
 	{
 		protected VisualElementRenderer(Context context) : base(context) { }
 		public TElement Element { get; private set; }
-		VisualElement IVisualElementRenderer.Element => Element;
 		public virtual AView View => this;
 
 		public void SetElement(VisualElement element)
@@ -309,7 +307,6 @@ namespace Xamarin.Forms.Platform.Android
 		protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			_refresh.Enabled = Element.IsPullToRefreshEnabled;
-			_refresh.Refreshing = Element.IsRefreshing;
 		}
 	}
 
@@ -319,7 +316,7 @@ namespace Xamarin.Forms.Platform.Android
 		public static global::Android.Graphics.Drawables.Drawable GetDrawable(Context context, string name)
 		{
 			var id = context.Resources.GetIdentifier(Path.GetFileNameWithoutExtension(name), "drawable", context.PackageName);
-			return id == 0 ? null : new global::Android.Graphics.Drawables.Drawable { Name = name };
+			return id == 0 ? null : new global::Android.Graphics.Drawables.Drawable();
 		}
 	}
 
@@ -379,8 +376,7 @@ namespace Xamarin.Essentials
 {
 	public static class Platform
 	{
-		public static global::Android.App.Activity CurrentActivity { get; private set; }
-		public static void Init(global::Android.App.Activity activity, Bundle bundle) => CurrentActivity = activity;
+		public static void Init(global::Android.App.Activity activity, Bundle bundle) { }
 	}
 
 	public class WebAuthenticatorCallbackActivity : global::Android.App.Activity { }

@@ -9,7 +9,6 @@ namespace Android.Graphics
 	{
 		readonly int _argb;
 		public Color(int argb) { _argb = argb; }
-		public int ToArgb() => _argb;
 		public static Color Argb(int a, int r, int g, int b) => new Color((a << 24) | (r << 16) | (g << 8) | b);
 		public static Color Rgb(int r, int g, int b) => Argb(255, r, g, b);
 		public static Color White => Rgb(255, 255, 255);
@@ -18,28 +17,25 @@ namespace Android.Graphics
 		public override string ToString() => "#" + _argb.ToString("X8");
 	}
 
-	public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2, BoldItalic = 3 }
+	public enum TypefaceStyle { Normal = 0, Bold = 1 }
 
 	public class Typeface : Java.Lang.Object
 	{
-		public string Name { get; private set; }
 		public TypefaceStyle Style { get; private set; }
 		public static Typeface CreateFromAsset(AssetManager assets, string path) =>
-			new Typeface { Name = path, Style = path.Contains("Bold") ? TypefaceStyle.Bold : TypefaceStyle.Normal };
+			new Typeface { Style = path.Contains("Bold") ? TypefaceStyle.Bold : TypefaceStyle.Normal };
 	}
 
-	/// <summary>A bitmap is its size, the resource it came from and what was drawn on it.</summary>
+	/// <summary>A bitmap is the resource it came from and what was drawn on it.</summary>
 	public class Bitmap : Java.Lang.Object
 	{
 		public enum Config { Argb8888 }
-		public int Width { get; private set; }
-		public int Height { get; private set; }
 		public string Name { get; private set; }
 		public List<string> Drawn { get; } = new List<string>();
-		public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap { Width = width, Height = height };
-		public static Bitmap CreateScaledBitmap(Bitmap source, int width, int height, bool filter) => new Bitmap { Width = width, Height = height, Name = source.Name };
-		internal static Bitmap FromResource(Resources resources, int id) => new Bitmap { Width = 1, Height = 1, Name = resources.GetResourceEntryName(id) };
-		public override string ToString() => Name ?? string.Join(" | ", Drawn);
+		public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap();
+		public static Bitmap CreateScaledBitmap(Bitmap source, int width, int height, bool filter) => new Bitmap();
+		internal static Bitmap FromResource(Resources resources, int id) => new Bitmap { Name = resources.GetResourceEntryName(id) };
+		public override string ToString() => Name;
 	}
 
 	public static class BitmapFactory
@@ -58,30 +54,25 @@ namespace Android.Graphics
 
 	public class Paint : Java.Lang.Object
 	{
-		public enum Style { Fill, Stroke, FillAndStroke }
-		Style _style;
+		public enum Style { Fill, Stroke }
 		public Color Color { get; set; }
-		public bool AntiAlias { get; set; }
-		public float StrokeWidth { get; set; }
+		public bool AntiAlias { set { } }
+		public float StrokeWidth { set { } }
 		public float TextSize { get; set; } = 12;
-		public Typeface Typeface { get; private set; }
-		public void SetStyle(Style style) => _style = style;
-		public Typeface SetTypeface(Typeface typeface) => Typeface = typeface;
-		/// <summary>Text is taken as half an em wide per character and one em high.</summary>
+		public void SetStyle(Style style) { }
+		public Typeface SetTypeface(Typeface typeface) => typeface;
+		/// <summary>Text is taken as half an em wide per character.</summary>
 		public void GetTextBounds(string text, int start, int end, Rect bounds)
 		{
 			bounds.Left = 0;
-			bounds.Top = -(int)TextSize;
 			bounds.Right = (int)Math.Ceiling((end - start) * TextSize / 2);
-			bounds.Bottom = 0;
 		}
 	}
 
 	public class Rect : Java.Lang.Object
 	{
-		public int Left, Top, Right, Bottom;
+		public int Left, Right;
 		public int Width() => Right - Left;
-		public int Height() => Bottom - Top;
 	}
 
 	public class RectF : Java.Lang.Object
@@ -94,15 +85,12 @@ namespace Android.Graphics
 
 	public class PorterDuff : Java.Lang.Object
 	{
-		public enum Mode { SrcAtop, SrcIn, Multiply }
+		public enum Mode { SrcAtop }
 	}
 
 	public class PorterDuffColorFilter : ColorFilter
 	{
-		public PorterDuffColorFilter(Color color, PorterDuff.Mode mode) { Color = color; Mode = mode; }
-		public Color Color { get; }
-		public PorterDuff.Mode Mode { get; }
-		public override string ToString() => Color.ToString();
+		public PorterDuffColorFilter(Color color, PorterDuff.Mode mode) { }
 	}
 
 	public static class ImageDecoder
@@ -117,15 +105,12 @@ namespace Android.Graphics.Drawables
 {
 	public class Drawable : Java.Lang.Object
 	{
-		public string Name { get; set; }
-		public ColorFilter ColorFilter { get; private set; }
-		public void SetColorFilter(ColorFilter filter) => ColorFilter = filter;
-		public override string ToString() => Name;
+		public void SetColorFilter(ColorFilter filter) { }
 	}
 
 	public class BitmapDrawable : Drawable
 	{
-		public BitmapDrawable(Resources resources, Bitmap bitmap) { Bitmap = bitmap; Name = bitmap?.Name; }
+		public BitmapDrawable(Resources resources, Bitmap bitmap) { Bitmap = bitmap; }
 		public Bitmap Bitmap { get; }
 	}
 }
@@ -133,15 +118,13 @@ namespace Android.Graphics.Drawables
 namespace Android.Text
 {
 	[Flags]
-	public enum InputTypes { ClassText = 1, TextFlagNoSuggestions = 0x80000 }
+	public enum InputTypes { TextFlagNoSuggestions = 0x80000 }
 
 	public class TextPaint : Android.Graphics.Paint { }
 
 	public abstract class Layout : Java.Lang.Object
 	{
-		public enum Alignment { AlignNormal, AlignOpposite, AlignCenter }
-		public abstract int Height { get; }
-		public abstract void Draw(Android.Graphics.Canvas canvas);
+		public enum Alignment { AlignCenter }
 	}
 
 	/// <summary>Lays text out line by line: its height is the line count times 1.2 em.</summary>
@@ -155,7 +138,7 @@ namespace Android.Text
 			_paint = paint;
 		}
 		public int LineCount => _text.Split('\n').Length;
-		public override int Height => (int)Math.Ceiling(LineCount * _paint.TextSize * 1.2f);
-		public override void Draw(Android.Graphics.Canvas canvas) => canvas.DrawText(_text.Replace("\n", " / "));
+		public int Height => (int)Math.Ceiling(LineCount * _paint.TextSize * 1.2f);
+		public void Draw(Android.Graphics.Canvas canvas) => canvas.DrawText(_text.Replace("\n", " / "));
 	}
 }

@@ -34,8 +34,6 @@ namespace Android.OS
 		internal readonly Dictionary<string, string> Map = new Dictionary<string, string>();
 		public void PutString(string key, string value) => Map[key] = value;
 		public string GetString(string key) => Map.TryGetValue(key, out var v) ? v : null;
-		public bool ContainsKey(string key) => Map.ContainsKey(key);
-		public ICollection<string> KeySet() => Map.Keys;
 	}
 
 	public enum BuildVersionCodes { Tiramisu = 33 }
@@ -50,7 +48,6 @@ namespace Android.OS
 	{
 		static readonly BlockingCollection<Action> Queue = new BlockingCollection<Action>();
 		static Thread _main;
-		public static Looper MainLooper { get; } = new Looper();
 		public static bool IsMainThread => Thread.CurrentThread == _main;
 		public static int Pending => Queue.Count;
 
@@ -99,26 +96,23 @@ namespace Android.Runtime
 
 namespace Android.Util
 {
-	public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2 }
+	public enum ComplexUnitType { Dip = 1 }
 
 	public class DisplayMetrics : Java.Lang.Object
 	{
-		public float Density { get; set; } = 2.0f;
-		public float ScaledDensity { get; set; } = 2.0f;
-		public int WidthPixels { get; set; } = 1080;
-		public int HeightPixels { get; set; } = 2160;
+		public float Density { get; } = 2.0f;
+		public float ScaledDensity { get; } = 2.0f;
+		public int WidthPixels { get; } = 1080;
 	}
 
 	public static class TypedValue
 	{
-		public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) =>
-			unit == ComplexUnitType.Dip ? value * metrics.Density : unit == ComplexUnitType.Sp ? value * metrics.ScaledDensity : value;
+		public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) => value * metrics.Density;
 	}
 
 	public static class Log
 	{
 		public static int Error(string tag, string message) { Console.Error.WriteLine($"E/{tag}: {message}"); return 0; }
-		public static int Debug(string tag, string message) => 0;
 	}
 }
 

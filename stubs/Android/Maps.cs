@@ -15,8 +15,8 @@ namespace Android.Gms.Maps
 
 	public class UiSettings : Java.Lang.Object
 	{
-		public bool ZoomControlsEnabled { get; set; } = true;
-		public bool MapToolbarEnabled { get; set; } = true;
+		public bool ZoomControlsEnabled { set { } }
+		public bool MapToolbarEnabled { set { } }
 	}
 
 	public class GoogleMap : Java.Lang.Object
@@ -91,12 +91,12 @@ namespace Android.Gms.Maps.Model
 	{
 		internal LatLng Position;
 		internal string Title, Snippet;
-		internal float AnchorU = 0.5f, AnchorV = 1f, Alpha = 1f;
+		internal float Alpha = 1f;
 		internal BitmapDescriptor Icon;
 		public MarkerOptions SetPosition(LatLng position) { Position = position; return this; }
 		public MarkerOptions SetTitle(string title) { Title = title; return this; }
 		public MarkerOptions SetSnippet(string snippet) { Snippet = snippet; return this; }
-		public MarkerOptions Anchor(float u, float v) { AnchorU = u; AnchorV = v; return this; }
+		public MarkerOptions Anchor(float u, float v) => this;
 		public MarkerOptions SetIcon(BitmapDescriptor icon) { Icon = icon; return this; }
 		public MarkerOptions SetAlpha(float alpha) { Alpha = alpha; return this; }
 	}
@@ -109,11 +109,11 @@ namespace Android.Gms.Maps.Model
 			_map = map;
 			Position = o.Position; Title = o.Title; Snippet = o.Snippet; Icon = o.Icon; Alpha = o.Alpha;
 		}
-		public LatLng Position { get; set; }
-		public string Title { get; set; }
-		public string Snippet { get; set; }
+		public LatLng Position { get; }
+		public string Title { get; }
+		public string Snippet { get; }
 		public BitmapDescriptor Icon { get; }
-		public float Alpha { get; set; }
+		public float Alpha { get; }
 		public bool IsInfoWindowShown { get; private set; }
 		/// <summary>The open info window's view, from the map's adapter.</summary>
 		public Android.Views.View InfoWindow { get; private set; }
@@ -134,22 +134,18 @@ namespace Android.Gms.Maps.Model
 	{
 		internal LatLng Center;
 		internal double Radius;
-		internal float StrokeWidth;
-		internal int StrokeColor, FillColor;
 		public CircleOptions InvokeCenter(LatLng center) { Center = center; return this; }
 		public CircleOptions InvokeRadius(double radius) { Radius = radius; return this; }
-		public CircleOptions InvokeStrokeWidth(float width) { StrokeWidth = width; return this; }
-		public CircleOptions InvokeStrokeColor(int color) { StrokeColor = color; return this; }
-		public CircleOptions InvokeFillColor(int color) { FillColor = color; return this; }
+		public CircleOptions InvokeStrokeWidth(float width) => this;
+		public CircleOptions InvokeStrokeColor(int color) => this;
+		public CircleOptions InvokeFillColor(int color) => this;
 	}
 
 	public class Circle : Java.Lang.Object
 	{
-		internal Circle(CircleOptions o) { Center = o.Center; Radius = o.Radius; StrokeColor = o.StrokeColor; FillColor = o.FillColor; }
+		internal Circle(CircleOptions o) { Center = o.Center; Radius = o.Radius; }
 		public LatLng Center { get; }
 		public double Radius { get; }
-		public int StrokeColor { get; }
-		public int FillColor { get; }
 	}
 
 	public class PolylineOptions : Java.Lang.Object

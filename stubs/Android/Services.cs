@@ -49,8 +49,6 @@ namespace Android.Locations
 
 		public Location GetLastKnownLocation(string provider) { lock (_listeners) return _last.TryGetValue(provider, out var l) ? l : null; }
 
-		public bool IsProviderEnabled(string provider) => true;
-
 		/// <summary>A fix arrives from the given provider (on the main thread).</summary>
 		public void Report(Location location)
 		{
@@ -63,8 +61,6 @@ namespace Android.Locations
 			foreach (var listener in listeners)
 				listener.OnLocationChanged(location);
 		}
-
-		public int ListenerCount(string provider) { lock (_listeners) return _listeners.Count(p => p.Key == provider); }
 	}
 }
 
@@ -94,15 +90,15 @@ namespace AndroidX.Core.App
 		public class Builder : Java.Lang.Object
 		{
 			readonly Notification _n = new Notification();
-			public Builder(Context context, string channelId) { _n.ChannelId = channelId; }
-			public Builder SetSmallIcon(int icon) { _n.SmallIcon = icon; return this; }
+			public Builder(Context context, string channelId) { }
+			public Builder SetSmallIcon(int icon) => this;
 			public Builder SetLargeIcon(Bitmap icon) { _n.LargeIcon = icon; return this; }
 			public Builder SetContentTitle(string title) { _n.ContentTitle = title; return this; }
 			public Builder SetContentText(string text) { _n.ContentText = text; return this; }
 			public Builder SetAutoCancel(bool autoCancel) { _n.AutoCancel = autoCancel; return this; }
 			public Builder SetContentIntent(PendingIntent intent) { _n.ContentIntent = intent; return this; }
-			public Builder SetPriority(int priority) { _n.Priority = priority; return this; }
-			public Builder SetChannelId(string channelId) { _n.ChannelId = channelId; return this; }
+			public Builder SetPriority(int priority) => this;
+			public Builder SetChannelId(string channelId) => this;
 			public Notification Build() => _n;
 		}
 	}

@@ -14,20 +14,14 @@ namespace Android.Views
 		public Context Context { get; }
 		public ViewGroup Parent { get; internal set; }
 		public Drawable Background { get; set; }
-		public ViewGroup.LayoutParams LayoutParameters { get; set; } = new ViewGroup.LayoutParams(-2, -2);
-		public int PaddingLeft { get; private set; }
-		public int PaddingTop { get; private set; }
-		public void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; }
+		public ViewGroup.LayoutParams LayoutParameters { get; set; } = new ViewGroup.LayoutParams();
+		public void SetPadding(int left, int top, int right, int bottom) { }
 		public event EventHandler Click;
 		public event EventHandler<LongClickEventArgs> LongClick;
 		public bool PerformClick() { Click?.Invoke(this, EventArgs.Empty); return Click != null; }
-		public bool PerformLongClick() { var e = new LongClickEventArgs(true); LongClick?.Invoke(this, e); return LongClick != null && e.Handled; }
+		public void PerformLongClick() => LongClick?.Invoke(this, new LongClickEventArgs());
 
-		public class LongClickEventArgs : EventArgs
-		{
-			public LongClickEventArgs(bool handled) { Handled = handled; }
-			public bool Handled { get; set; }
-		}
+		public class LongClickEventArgs : EventArgs { }
 	}
 
 	public class ViewGroup : View
@@ -36,17 +30,12 @@ namespace Android.Views
 		public List<View> Children { get; } = new List<View>();
 		public void AddView(View child) { Children.Add(child); child.Parent = this; }
 
-		public class LayoutParams : Java.Lang.Object
-		{
-			public LayoutParams(int width, int height) { Width = width; Height = height; }
-			public int Width, Height;
-		}
+		public class LayoutParams : Java.Lang.Object { }
 
 		public class MarginLayoutParams : LayoutParams
 		{
-			public MarginLayoutParams(LayoutParams source) : base(source.Width, source.Height) { }
-			public int LeftMargin, TopMargin, RightMargin, BottomMargin;
-			public void SetMargins(int left, int top, int right, int bottom) { LeftMargin = left; TopMargin = top; RightMargin = right; BottomMargin = bottom; }
+			public MarginLayoutParams(LayoutParams source) { }
+			public void SetMargins(int left, int top, int right, int bottom) { }
 		}
 	}
 }
@@ -55,7 +44,7 @@ namespace Android.Widget
 {
 	using Android.Views;
 
-	public enum Orientation { Horizontal = 0, Vertical = 1 }
+	public enum Orientation { Vertical = 1 }
 
 	public class TextView : View
 	{
@@ -68,17 +57,15 @@ namespace Android.Widget
 			set { value ??= ""; if (value == _text) return; _text = value; TextChanged?.Invoke(this, EventArgs.Empty); }
 		}
 		public event EventHandler TextChanged;
-		public Color TextColor { get; private set; }
-		public Typeface Typeface { get; set; }
+		public Typeface Typeface { set { } }
 		public float TextSize { get; set; } = 14;
 		public int LineHeight => (int)Math.Ceiling(TextSize * Context.Resources.DisplayMetrics.ScaledDensity * 1.2f);
-		public int CompoundDrawablePadding { get; set; }
-		public Drawable CompoundDrawableLeft { get; private set; }
-		public Android.Text.InputTypes InputType { get; set; }
-		public void SetTextColor(Color color) => TextColor = color;
-		public void SetTypeface(Typeface typeface, TypefaceStyle style) => Typeface = typeface;
-		public void SetTextSize(ComplexUnitType unit, float size) => TextSize = unit == ComplexUnitType.Px ? size / Context.Resources.DisplayMetrics.ScaledDensity : size;
-		public void SetCompoundDrawablesWithIntrinsicBounds(Drawable left, Drawable top, Drawable right, Drawable bottom) => CompoundDrawableLeft = left;
+		public int CompoundDrawablePadding { set { } }
+		public Android.Text.InputTypes InputType { set { } }
+		public void SetTextColor(Color color) { }
+		public void SetTypeface(Typeface typeface, TypefaceStyle style) { }
+		public void SetTextSize(ComplexUnitType unit, float size) => TextSize = size;
+		public void SetCompoundDrawablesWithIntrinsicBounds(Drawable left, Drawable top, Drawable right, Drawable bottom) { }
 	}
 
 	public class EditText : TextView
@@ -127,8 +114,8 @@ namespace AndroidX.AppCompat.Widget
 	public class SwitchCompat : Android.Widget.CompoundButton
 	{
 		public SwitchCompat(Context context) : base(context) { }
-		public Drawable ThumbDrawable { get; set; } = new Drawable { Name = "thumb" };
-		public Drawable TrackDrawable { get; set; } = new Drawable { Name = "track" };
+		public Drawable ThumbDrawable { get; } = new Drawable();
+		public Drawable TrackDrawable { get; } = new Drawable();
 	}
 }
 
@@ -139,14 +126,11 @@ namespace AndroidX.SwipeRefreshLayout.Widget
 	{
 		public SwipeRefreshLayout(Context context) : base(context) { }
 		public bool Enabled { get; set; } = true;
-		public bool Refreshing { get; set; }
-		public int[] ColorScheme { get; private set; }
 		public event EventHandler Refresh;
-		public void SetColorSchemeColors(params int[] colors) => ColorScheme = colors;
+		public void SetColorSchemeColors(params int[] colors) { }
 		public void Pull()
 		{
 			if (!Enabled) return;
-			Refreshing = true;
 			Refresh?.Invoke(this, EventArgs.Empty);
 		}
 	}
