@@ -35,7 +35,7 @@ namespace Plugin.Media
 		public bool IsTakePhotoSupported => Directory.Exists(Folder);
 		public bool IsPickPhotoSupported => Directory.Exists(Folder);
 
-		public Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null) => Task.FromResult(Newest());
+		public Task<MediaFile> PickPhotoAsync(PickMediaOptions options) => Task.FromResult(Newest());
 
 		public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options) => Task.FromResult(Newest());
 
@@ -69,26 +69,21 @@ namespace Plugin.Media.Abstractions
 		bool IsCameraAvailable { get; }
 		bool IsTakePhotoSupported { get; }
 		bool IsPickPhotoSupported { get; }
-		Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null);
+		Task<MediaFile> PickPhotoAsync(PickMediaOptions options);
 		Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options);
 	}
 
 	public enum PhotoSize
 	{
-		Small,
-		Medium,
-		Large,
-		Full,
-		Custom,
 		MaxWidthHeight
 	}
 
 	public class PickMediaOptions
 	{
-		public PhotoSize PhotoSize { get; set; } = PhotoSize.Full;
+		public PhotoSize PhotoSize { get; set; }
 		public int? MaxWidthHeight { get; set; }
-		public int CompressionQuality { get; set; } = 100;
-		public bool RotateImage { get; set; } = true;
+		public int CompressionQuality { get; set; }
+		public bool RotateImage { get; set; }
 	}
 
 	public class StoreCameraMediaOptions : PickMediaOptions
@@ -101,10 +96,7 @@ namespace Plugin.Media.Abstractions
 		public MediaPermissionException(params string[] permissions)
 			: base(string.Join(", ", permissions) + " permission(s) are required.")
 		{
-			Permissions = permissions;
 		}
-
-		public string[] Permissions { get; }
 	}
 
 	public sealed class MediaFile : IDisposable
@@ -118,15 +110,12 @@ namespace Plugin.Media.Abstractions
 
 		public string Path { get; }
 
-		/// <summary>A copy of the file's bytes, so no file handle stays open.</summary>
-		public Stream GetStream()
+		/// <summary>A copy of the file's bytes, so no file handle stays open; the pictures folder holds upright images, so nothing is rotated.</summary>
+		public Stream GetStreamWithImageRotatedForExternalStorage()
 		{
 			ObjectDisposedException.ThrowIf(_disposed, this);
 			return new MemoryStream(File.ReadAllBytes(Path), false);
 		}
-
-		/// <summary>The same bytes: the pictures folder holds upright images, so there is nothing to rotate.</summary>
-		public Stream GetStreamWithImageRotatedForExternalStorage() => GetStream();
 
 		public void Dispose() => _disposed = true;
 	}

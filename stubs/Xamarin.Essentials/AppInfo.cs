@@ -1,5 +1,4 @@
 // Stand-in for Xamarin.Essentials AppInfo and Clipboard: the app's version, and a clipboard kept in memory.
-using System;
 using System.Reflection;
 using System.Threading.Tasks;
 
@@ -17,18 +16,10 @@ namespace Xamarin.Essentials
 		private static readonly object Gate = new object();
 		private static string _text;
 
-		public static event EventHandler<EventArgs> ClipboardContentChanged;
-
-		public static bool HasText
-		{
-			get { lock (Gate) return !string.IsNullOrEmpty(_text); }
-		}
-
 		public static Task SetTextAsync(string text)
 		{
 			lock (Gate)
 				_text = text;
-			ClipboardContentChanged?.Invoke(null, EventArgs.Empty);
 			return Task.CompletedTask;
 		}
 

@@ -72,31 +72,13 @@ namespace Xamarin.Essentials
 				else data[key] = JToken.FromObject(value);
 			});
 
-		public static bool ContainsKey(string key, string sharedName = null) => JsonStore.Read(FileOf(sharedName), data => data.ContainsKey(key));
-		public static void Remove(string key, string sharedName = null) => JsonStore.Change(FileOf(sharedName), data => data.Remove(key));
-		public static void Clear(string sharedName = null) => JsonStore.Change(FileOf(sharedName), data => data.RemoveAll());
-
 		public static string Get(string key, string defaultValue) => GetValue(key, defaultValue, null);
-		public static bool Get(string key, bool defaultValue) => GetValue(key, defaultValue, null);
-		public static int Get(string key, int defaultValue) => GetValue(key, defaultValue, null);
-		public static long Get(string key, long defaultValue) => GetValue(key, defaultValue, null);
-		public static double Get(string key, double defaultValue) => GetValue(key, defaultValue, null);
 		public static string Get(string key, string defaultValue, string sharedName) => GetValue(key, defaultValue, sharedName);
 		public static bool Get(string key, bool defaultValue, string sharedName) => GetValue(key, defaultValue, sharedName);
-		public static int Get(string key, int defaultValue, string sharedName) => GetValue(key, defaultValue, sharedName);
-		public static long Get(string key, long defaultValue, string sharedName) => GetValue(key, defaultValue, sharedName);
-		public static double Get(string key, double defaultValue, string sharedName) => GetValue(key, defaultValue, sharedName);
 
 		public static void Set(string key, string value) => SetValue(key, value, null);
-		public static void Set(string key, bool value) => SetValue(key, value, null);
-		public static void Set(string key, int value) => SetValue(key, value, null);
-		public static void Set(string key, long value) => SetValue(key, value, null);
-		public static void Set(string key, double value) => SetValue(key, value, null);
 		public static void Set(string key, string value, string sharedName) => SetValue(key, value, sharedName);
 		public static void Set(string key, bool value, string sharedName) => SetValue(key, value, sharedName);
-		public static void Set(string key, int value, string sharedName) => SetValue(key, value, sharedName);
-		public static void Set(string key, long value, string sharedName) => SetValue(key, value, sharedName);
-		public static void Set(string key, double value, string sharedName) => SetValue(key, value, sharedName);
 	}
 
 	/// <summary>Kept in $PHONE_HOME/secure.json as plain text: the phone stand-in has no key store.</summary>
@@ -115,13 +97,6 @@ namespace Xamarin.Essentials
 			return Task.CompletedTask;
 		}
 
-		public static bool Remove(string key)
-		{
-			var removed = false;
-			JsonStore.Change(FileName, data => removed = data.Remove(key));
-			return removed;
-		}
-
-		public static void RemoveAll() => JsonStore.Change(FileName, data => data.RemoveAll());
+		public static void Remove(string key) => JsonStore.Change(FileName, data => data.Remove(key));
 	}
 }

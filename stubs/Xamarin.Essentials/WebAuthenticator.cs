@@ -50,10 +50,6 @@ namespace Xamarin.Essentials
 
 	public class WebAuthenticatorResult
 	{
-		public WebAuthenticatorResult()
-		{
-		}
-
 		/// <summary>Takes the URL-decoded parameters of the callback's query and fragment; fragment values win.</summary>
 		public WebAuthenticatorResult(Uri uri)
 		{
@@ -62,8 +58,6 @@ namespace Xamarin.Essentials
 		}
 
 		public Dictionary<string, string> Properties { get; } = new Dictionary<string, string>(StringComparer.Ordinal);
-
-		public string Get(string key) => Properties.TryGetValue(key, out var value) ? value : null;
 
 		private void Add(string part)
 		{

@@ -13,15 +13,9 @@ namespace Xamarin.Forms.Maps
 		public static readonly BindableProperty MapTypeProperty =
 			BindableProperty.Create(nameof(MapType), typeof(MapType), typeof(Map), MapType.Street);
 
-		private MapSpan _visibleRegion;
-
-		public Map()
-		{
-		}
-
 		public Map(MapSpan region)
 		{
-			_visibleRegion = region;
+			VisibleRegion = region;
 		}
 
 		public MapType MapType
@@ -31,23 +25,12 @@ namespace Xamarin.Forms.Maps
 		}
 
 		/// <summary>The region on screen: the constructor's, then the last one moved to.</summary>
-		public MapSpan VisibleRegion
-		{
-			get => _visibleRegion;
-			private set
-			{
-				_visibleRegion = value;
-				OnPropertyChanged();
-			}
-		}
+		public MapSpan VisibleRegion { get; private set; }
 
 		public void MoveToRegion(MapSpan mapSpan)
 		{
 			VisibleRegion = mapSpan ?? throw new System.ArgumentNullException(nameof(mapSpan));
 		}
-
-		/// <summary>For a renderer: the region the user panned or zoomed to.</summary>
-		public void SetVisibleRegion(MapSpan visibleRegion) => MoveToRegion(visibleRegion);
 	}
 
 	public class Pin

@@ -20,10 +20,9 @@ namespace Xamarin.Forms.Maps
 		public override int GetHashCode() => HashCode.Combine(Latitude, Longitude);
 		public static bool operator ==(Position left, Position right) => left.Equals(right);
 		public static bool operator !=(Position left, Position right) => !left.Equals(right);
-		public override string ToString() => FormattableString.Invariant($"{Latitude}, {Longitude}");
 	}
 
-	public readonly struct Distance : IEquatable<Distance>
+	public readonly struct Distance
 	{
 		public Distance(double meters)
 		{
@@ -33,14 +32,7 @@ namespace Xamarin.Forms.Maps
 		public double Meters { get; }
 		public double Kilometers => Meters / 1000d;
 
-		public static Distance FromMeters(double meters) => new Distance(meters);
 		public static Distance FromKilometers(double kilometers) => new Distance(kilometers * 1000d);
-
-		public bool Equals(Distance other) => Meters.Equals(other.Meters);
-		public override bool Equals(object obj) => obj is Distance other && Equals(other);
-		public override int GetHashCode() => Meters.GetHashCode();
-		public static bool operator ==(Distance left, Distance right) => left.Equals(right);
-		public static bool operator !=(Distance left, Distance right) => !left.Equals(right);
 	}
 
 	/// <summary>A region: its centre and its full height and width in degrees.</summary>
