@@ -274,20 +274,5 @@ namespace Veltelio.NextOfKin.Tests
 			Assert.Equal("Address: |Storgata 1\n0155 Oslo\nNorway|Latitude: |59.5|Longitude: |10.25|Satellites: |8|Precision: |Good", Text(windows.Single(w => w != null)));
 			Assert.Equal(new[] { 12d, 5d }, renderer.NativeMap.Circles.Select(c => c.Radius));
 		}
-
-		[Theory]
-		[InlineData(4, 2, "Medium")]
-		[InlineData(4, 3, "Bad")]
-		[InlineData(5, 0, "Good")]
-		[InlineData(6, 3, "Medium")]
-		[InlineData(9, 3, "Medium")]
-		[InlineData(3, 0, "Bad")]
-		public void MapInfoWindowShowsThePrecision(int satellites, int hdop, string precision)
-		{
-			var map = new CustomMap();
-			map.Pins.Add(DevicePin(satellites, hdop, "Oslo"));
-			var renderer = Render(map);
-			Assert.EndsWith($"Satellites: |{satellites}|Precision: |{precision}", Text(renderer.GetInfoContents(renderer.NativeMap.Markers[0])));
-		}
 	}
 }

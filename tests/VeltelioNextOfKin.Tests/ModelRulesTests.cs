@@ -31,10 +31,12 @@ namespace Veltelio.NextOfKin.Tests
 		[Theory]
 		[InlineData(3, 0, "Bad")]
 		[InlineData(4, 2, "Medium")]
+		[InlineData(4, 3, "Bad")]
 		[InlineData(5, 0, "Good")]
 		[InlineData(6, 3, "Medium")]
 		[InlineData(6, 4, "Bad")]
 		[InlineData(8, 2, "Good")]
+		[InlineData(9, 3, "Medium")]
 		public void PositionPrecisionFollowsSatellitesAndHdop(int satellites, int hdop, string expected)
 		{
 			var pin = new CustomPin(new DeviceLocation { Id = "1", Latitude = 1, Longitude = 2, Time = DateTime.UtcNow }) { NumberOfSatellites = satellites, Hdop = hdop };
