@@ -139,10 +139,12 @@ namespace Veltelio.NextOfKin
 
         private void ChangeIsEnabled(bool value)
         {
-            // While another operation runs, the toggle has no server effect even though the flag
-            // already changed.
+            // While another operation runs, the toggle is taken back, as it would have no server
+            // effect.
             if (IsBusy)
             {
+                _isEnabled = !value;
+                OnPropertyChanged(nameof(IsEnabled));
                 return;
             }
             IsBusy = true;
@@ -312,6 +314,8 @@ namespace Veltelio.NextOfKin
             catch (Exception ex)
             {
                 result = false;
+                // Restores the Id swap, so the rule keeps its server id.
+                SetIsEnabledDirty(true);
                 DisplayError(ex);
             }
             finally
@@ -338,6 +342,8 @@ namespace Veltelio.NextOfKin
             catch (Exception ex)
             {
                 result = false;
+                // Restores the Id swap, so the rule keeps its saved id.
+                SetIsEnabledDirty(false);
                 DisplayError(ex);
             }
             finally

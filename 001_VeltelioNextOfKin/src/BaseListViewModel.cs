@@ -19,6 +19,8 @@ namespace Veltelio.NextOfKin
         /// </summary>
         protected static readonly object ItemsSyncRoot = new object();
 
+        private readonly object _refreshSyncRoot = new object();
+
         public BaseListViewModel()
         {
             RefreshCommand = new Command(async () => await RefreshAsync().ConfigureAwait(false));
@@ -116,12 +118,16 @@ namespace Veltelio.NextOfKin
 
         public async Task RefreshAsync()
         {
-            // A refresh started while another runs is dropped, not queued.
-            if (IsRefreshRunning)
+            // A refresh started while another runs is dropped, not queued; the check and the set
+            // are one step, so a pull and a start can't both go on.
+            lock (_refreshSyncRoot)
             {
-                return;
+                if (IsRefreshRunning)
+                {
+                    return;
+                }
+                IsRefreshRunning = true;
             }
-            IsRefreshRunning = true;
             // The pull-to-refresh indicator already shows progress, so the busy indicator is only
             // used for refreshes not started by pulling.
             IsBusy = !IsRefreshing;

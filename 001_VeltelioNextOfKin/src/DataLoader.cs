@@ -11,6 +11,7 @@ namespace Veltelio.NextOfKin
 	public abstract class DataLoader<T> : IDisposable where T : class
 	{
 		private CancellationTokenSource _cancellation;
+		private volatile bool _isDisposed;
 
 		protected DataLoader(TimeSpan interval)
 		{
@@ -31,7 +32,8 @@ namespace Veltelio.NextOfKin
 			StopLoadData();
 			var cancellation = _cancellation = new CancellationTokenSource();
 
-			while (!cancellation.IsCancellationRequested)
+			// A loader disposed before this start, as when its page stopped at once, never loads.
+			while (!cancellation.IsCancellationRequested && !_isDisposed)
 			{
 				try
 				{
@@ -63,6 +65,7 @@ namespace Veltelio.NextOfKin
 
 		public void Dispose()
 		{
+			_isDisposed = true;
 			StopLoadData();
 		}
 	}

@@ -49,18 +49,16 @@ namespace Veltelio.NextOfKin
             // Busy stays set until the first refresh finishes, and RefreshAsync clears it.
             IsBusy = true;
 
+            _deviceLoader = new DeviceLoader();
             Task.Run(async () =>
             {
-                _deviceLoader = new DeviceLoader();
-
                 await _deviceLoader.StartLoadDataAsync(OnDevicesUpdated).ConfigureAwait(false);
             });
         }
 
         public override void Stop()
         {
-            // Null when Stop runs before Start, or before the background task has created the
-            // loader.
+            // Null when Stop runs before Start.
             if (_deviceLoader != null)
             {
                 _deviceLoader.StopLoadData();

@@ -66,9 +66,10 @@ namespace Veltelio.NextOfKin
 			// after the ConfigureAwait(false) awaits.
 			Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
 			{
-				// Center only when the map had no pins before this refresh, so the first load
-				// frames the devices and later refreshes keep the user's pan and zoom.
-				var center = !MapView.Pins.Any();
+				// Center only when the map had no device pins before this refresh, so the first load
+				// frames the devices, also after the user's pin came first, and later refreshes keep
+				// the user's pan and zoom.
+				var center = !MapView.Pins.Any(x => x.PinType != CustomPinType.Blue);
 
 				MapView.Pins.Clear();
 				if (pins != null)
@@ -132,9 +133,9 @@ namespace Veltelio.NextOfKin
 			// The first refresh runs before any device data arrives, so a null device list is
 			// expected here.
 			Task.Run(async () => await RefreshMapAsync().ConfigureAwait(false));
+			_deviceLoader = new DeviceLoader();
 			Task.Run(async () =>
 			{
-				_deviceLoader = new DeviceLoader();
 				await _deviceLoader.StartLoadDataAsync(OnDevicesUpdated).ConfigureAwait(false);
 			});
 			Task.Run(async () => await PositionService.StartPositionUpdateAsync(OnPositionChanged).ConfigureAwait(false));

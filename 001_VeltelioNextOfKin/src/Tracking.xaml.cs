@@ -295,13 +295,13 @@ namespace Veltelio.NextOfKin
                 using (var api = new ApiService(App.User))
                     await api.StartFineMeAsync(_deviceViewModel.Model.SerialNumber).ConfigureAwait(false);
 
-                // The button is disabled only after the request succeeds. A failure is just
-                // logged, and the button stays available for another try.
-                FindMeLayout.IsEnabled = false;
+                // The button is disabled, on the main thread, only after the request succeeds. A
+                // failure is shown, and the button stays available for another try.
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => FindMeLayout.IsEnabled = false);
             }
             catch (Exception ex)
             {
-                Logger.Debug(ex.Message, true);
+                this.DisplayError(ex);
             }
         }
 
@@ -444,9 +444,9 @@ namespace Veltelio.NextOfKin
             // network.
             Task.Run(async () => await RefreshUserImage().ConfigureAwait(false));
 
+            _deviceLoader = new DeviceLoader();
             Task.Run(async () =>
             {
-                _deviceLoader = new DeviceLoader();
                 await _deviceLoader.StartLoadDataAsync(OnDevicesUpdated).ConfigureAwait(false);
             });
 
@@ -454,9 +454,9 @@ namespace Veltelio.NextOfKin
             // map created in the constructor.
             if (_deviceViewModel.AllowanceModel.TrackingAllowed)
             {
+                _deviceLocationLoader = new DeviceLocationLoader(_deviceViewModel.Model.SerialNumber);
                 Task.Run(async () =>
                 {
-                    _deviceLocationLoader = new DeviceLocationLoader(_deviceViewModel.Model.SerialNumber);
                     await _deviceLocationLoader.StartLoadDataAsync(OnRouteUpdated).ConfigureAwait(false);
                 });
 

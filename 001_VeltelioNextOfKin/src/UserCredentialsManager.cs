@@ -63,6 +63,7 @@ namespace Veltelio.NextOfKin
 			FileManager.Write(PhoneFileName, credential?.Username);
 			FileManager.Write(PinFileName, credential?.Password);
 			FileManager.Write(ApiHostFileName, credential?.ApiHost);
+			FileManager.Write(UserType, credential?.UserType);
 		}
 	}
 }

@@ -68,6 +68,14 @@ namespace Veltelio.NextOfKin.Tests
 			_phone.Restart();
 			Assert.Contains("[button] Hybrid", _phone.Tap("Map", "[map hybrid:"));
 			_phone.Tap("Hybrid", "[map normal:");
+
+			// With the phone's position known and no device list yet, the devices still frame the map.
+			_phone.Do("back", "Map");
+			_phone.Do("wait 1");
+			DeviceLoader.Devices = null;
+			_phone.Tap("Map", "[map normal: 7 markers");
+			var center = ((StackLayout)App.Current.CurrentPage.FindByName("MapLayout")).Children.OfType<CustomMap>().Single().VisibleRegion.Center;
+			Assert.Equal((61.672, 8.038), (Math.Round(center.Latitude, 3), Math.Round(center.Longitude, 3)));
 		}
 
 		[Fact]
@@ -251,6 +259,17 @@ namespace Veltelio.NextOfKin.Tests
 			_phone.Do("ok");
 			Assert.False(await locked.DeleteAsync());
 			Assert.True(_phone.Phone.WaitFor("This rule can not be deleted."), _phone.Phone.Text);
+			_phone.Do("ok");
+
+			// A failed server call keeps the rule's id: the server's for disable, the saved one for enable.
+			Assert.False(await locked.DisableAsync());
+			Assert.Equal(2L, locked.Model.Id);
+			Assert.True(_phone.Phone.WaitFor("This alert rule can not be deleted"), _phone.Phone.Text);
+			_phone.Do("ok");
+			var notAllowed = new AlertViewModel("VT-1003", new DeviceEventSetup { Id = -7, Name = "Off" });
+			Assert.False(await notAllowed.EnableAsync());
+			Assert.Equal(-7L, notAllowed.Model.Id);
+			Assert.True(_phone.Phone.WaitFor("Alert rules are not allowed"), _phone.Phone.Text);
 			_phone.Do("ok");
 		}
 

@@ -66,6 +66,14 @@ namespace Veltelio.NextOfKin.Tests
 			Assert.Equal("NO", App.UserMarket);
 			_phone.Tap("Accept", "Home unit");
 			Assert.Contains("== Login ==", _phone.Restart());
+
+			// Without secure storage the credentials, the user type too, are kept in files.
+			_phone.Reset();
+			Directory.CreateDirectory(Path.Combine(PhoneFixture.Home, "secure.json"));
+			Login("employee", waitText: "Accept");
+			_phone.Tap("Accept", "Home unit");
+			Assert.Contains("== Devices ==", _phone.Restart());
+			Assert.Equal(UserType.employee, App.User.UserType);
 		}
 
 		[Theory]
