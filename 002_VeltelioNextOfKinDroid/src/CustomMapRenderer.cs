@@ -334,8 +334,8 @@ namespace Veltelio.NextOfKin.Droid
         #region Map initialization
         private void InitializeMap()
         {
-            // OnMapReady can run again for the same renderer; this guard keeps the setup to one
-            // pass.
+            // OnMapReady can run again for the same element; this guard keeps the setup to one
+            // pass per element.
             if (_isMapInitialized)
                 return;
 
@@ -374,12 +374,13 @@ namespace Veltelio.NextOfKin.Droid
         {
             base.OnElementChanged(e);
 
-            if (e.OldElement != null)
+            if (e.OldElement != null && NativeMap != null)
             {
                 // Drops the old element's drawing and click handler before the new element's pins
-                // are taken over.
+                // are taken over; the setup runs again when the map is ready for the new element.
                 ClearMap();
                 NativeMap.InfoWindowClick -= OnInfoWindowClick;
+                _isMapInitialized = false;
             }
 
             if (e.NewElement != null)

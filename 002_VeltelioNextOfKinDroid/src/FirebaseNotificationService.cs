@@ -79,10 +79,12 @@ namespace Veltelio.NextOfKin.Droid
             var notificationIconResource = Droid.Image.GetDrawableResource(this, notificationIconFileName);
             var notificationIcon = BitmapFactory.DecodeResource(Resources, notificationIconResource);
 
+            // The id is taken now, as the task may run only after the counter moved on.
+            var currentNotificationId = _notificationId;
             Task.Run(() =>
             {
                 SendNotification(this,
-                    _notificationId,
+                    currentNotificationId,
                     notificationTitle,
                     notificationText,
                     notificationIcon,
@@ -114,11 +116,11 @@ namespace Veltelio.NextOfKin.Droid
             }
 
             PendingIntent pendingIntent = null;
-            // API 31 requires an explicit mutability flag, so Mutable is used there and
-            // UpdateCurrent on older versions.
+            // API 31 requires an explicit mutability flag, so Mutable is added there; UpdateCurrent
+            // gives a reused request code this message's extras.
             if ((int)Build.VERSION.SdkInt >= 31)
             {
-                pendingIntent = PendingIntent.GetActivity(context, notificationId, intent, PendingIntentFlags.Mutable);
+                pendingIntent = PendingIntent.GetActivity(context, notificationId, intent, PendingIntentFlags.Mutable | PendingIntentFlags.UpdateCurrent);
             }
             else
             {
@@ -126,7 +128,7 @@ namespace Veltelio.NextOfKin.Droid
             }
 
             var notificationBuilder = new NotificationCompat.Builder(context, notificationChannelId)
-                .SetSmallIcon(2131165535)
+                .SetSmallIcon(Resource.Drawable.notification_icon)
                 .SetLargeIcon(notificationIcon)
                 .SetContentText(notificationText)
                 .SetAutoCancel(true)

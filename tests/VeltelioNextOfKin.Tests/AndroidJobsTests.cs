@@ -218,7 +218,11 @@ namespace Veltelio.NextOfKin.Tests
 			Assert.Equal(shown, ANotificationManager.FromContext(null).Shown.Count);
 			Assert.False(Received("nok", 501));
 			service.OnMessageReceived(new RemoteMessage(new Dictionary<string, string> { ["message"] = "Alarm", ["notId"] = "501" }));
+			service.OnMessageReceived(new RemoteMessage(new Dictionary<string, string> { ["message"] = "Second" }));
 			Assert.True(Until(() => Received("nok", 501)));
+			// Two messages close together keep their own ids, so neither replaces the other.
+			Assert.True(Until(() => ANotificationManager.FromContext(null).Shown.Count(x => x.Value.ContentText is "Alarm" or "Second") == 2));
+			Assert.Equal(new[] { 1, 2 }, ANotificationManager.FromContext(null).Shown.Where(x => x.Value.ContentText is "Alarm" or "Second").Select(x => x.Key).Order());
 		}
 
 		[Fact]
