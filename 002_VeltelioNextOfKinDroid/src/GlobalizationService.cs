@@ -59,11 +59,11 @@ namespace Veltelio.NextOfKin.Droid
             var resources = context.Resources;
             var configuration = resources.Configuration;
             configuration.SetLocale(locale);
-            // From API 25 the configuration is applied through a configuration context instead of
-            // the UpdateConfiguration call used on older versions.
+            // From API 25 the configuration goes through a configuration context, whose resources'
+            // configuration is then applied to the app's resources; older versions apply it directly.
             if ((int)Build.VERSION.SdkInt >= 25)
             {
-                context.CreateConfigurationContext(configuration);
+                resources.UpdateConfiguration(context.CreateConfigurationContext(configuration).Resources.Configuration, resources.DisplayMetrics);
             }
             else
             {
