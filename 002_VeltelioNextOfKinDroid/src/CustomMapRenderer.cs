@@ -44,7 +44,7 @@ namespace Veltelio.NextOfKin.Droid
         readonly float LabelMarginX;
         readonly float LabelMarginY;
         readonly float LabelOffsetX;
-        readonly float LabelСornerRadius;
+        readonly float LabelCornerRadius;
         readonly float LabelBorderWidth;
         readonly float CircleBlackLabelOffsetX;
         readonly int InfoWindowPadding;
@@ -61,7 +61,7 @@ namespace Veltelio.NextOfKin.Droid
             LabelMarginX = TypedValue.ApplyDimension(ComplexUnitType.Dip, 6, Context.Resources.DisplayMetrics);
             LabelMarginY = TypedValue.ApplyDimension(ComplexUnitType.Dip, 0, Context.Resources.DisplayMetrics);
             LabelOffsetX = TypedValue.ApplyDimension(ComplexUnitType.Dip, 6, Context.Resources.DisplayMetrics);
-            LabelСornerRadius = TypedValue.ApplyDimension(ComplexUnitType.Dip, 4, Context.Resources.DisplayMetrics);
+            LabelCornerRadius = TypedValue.ApplyDimension(ComplexUnitType.Dip, 4, Context.Resources.DisplayMetrics);
             LabelBorderWidth = TypedValue.ApplyDimension(ComplexUnitType.Dip, 1, Context.Resources.DisplayMetrics);
             CircleBlackLabelOffsetX = TypedValue.ApplyDimension(ComplexUnitType.Dip, 7, Context.Resources.DisplayMetrics);
             InfoWindowPadding = (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, 4, Context.Resources.DisplayMetrics);
@@ -173,23 +173,23 @@ namespace Veltelio.NextOfKin.Droid
             switch (pin.PinType)
             {
                 case CustomPinType.Red:
-                    iconResId = 2131165610;
+                    iconResId = Resource.Drawable.pin_red;
                     break;
                 case CustomPinType.Yellow:
-                    iconResId = 2131165611;
+                    iconResId = Resource.Drawable.pin_yellow;
                     break;
                 case CustomPinType.Green:
-                    iconResId = 2131165609;
+                    iconResId = Resource.Drawable.pin_green;
                     break;
                 case CustomPinType.Black:
-                    iconResId = 2131165304;
+                    iconResId = Resource.Drawable.marker_route;
                     // Route and default markers are centred on the point and never open an info
                     // window.
                     markerOptions.SetSnippet(MarkerWithoutInfoWindow);
                     markerOptions.Anchor(0.5f, 0.5f);
                     break;
                 default:
-                    iconResId = 2131165303;
+                    iconResId = Resource.Drawable.marker_blue;
                     markerOptions.SetSnippet(MarkerWithoutInfoWindow);
                     markerOptions.Anchor(0.5f, 0.5f);
                     break;
@@ -241,18 +241,18 @@ namespace Veltelio.NextOfKin.Droid
             textBgPaint.Color = LabelBackgroundColor;
             textBgPaint.SetStyle(Paint.Style.Fill);
 
-            var textBrderPaint = new Paint();
-            textBrderPaint.Color = LabelBorderColor;
-            textBrderPaint.SetStyle(Paint.Style.Stroke);
-            textBrderPaint.StrokeWidth = LabelBorderWidth;
+            var textBorderPaint = new Paint();
+            textBorderPaint.Color = LabelBorderColor;
+            textBorderPaint.SetStyle(Paint.Style.Stroke);
+            textBorderPaint.StrokeWidth = LabelBorderWidth;
 
             var labelCanvas = new Canvas(labelBmp);
             // The fill is inset by the border width so the stroke drawn next stays on top of its
             // edge.
             labelCanvas.DrawRoundRect(new RectF(offsetX + LabelBorderWidth, LabelBorderWidth, layoutWidth - LabelBorderWidth, layoutHeight - LabelBorderWidth),
-                LabelСornerRadius, LabelСornerRadius, textBgPaint);
+                LabelCornerRadius, LabelCornerRadius, textBgPaint);
             labelCanvas.DrawRoundRect(new RectF(offsetX, 0, layoutWidth, layoutHeight),
-                LabelСornerRadius, LabelСornerRadius, textBrderPaint);
+                LabelCornerRadius, LabelCornerRadius, textBorderPaint);
             labelCanvas.Translate(offsetX, LabelMarginY);
             layout.Draw(labelCanvas);
 

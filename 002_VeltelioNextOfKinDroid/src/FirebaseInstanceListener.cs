@@ -19,8 +19,7 @@ namespace Veltelio.NextOfKin.Droid
                 return;
             }
 
-            var result = task.Result;
-            var token = result.ToString();
+            var token = task.Result.ToString();
 
             Logger.Debug("[Android] FirebaseInstanceListener: OnComplete: token = " + token, true);
 

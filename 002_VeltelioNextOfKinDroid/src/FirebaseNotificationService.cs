@@ -21,13 +21,13 @@ namespace Veltelio.NextOfKin.Droid
         // separate alerts do not replace each other.
         private int _notificationId = 1;
 
-        public override void OnNewToken(string p0)
+        public override void OnNewToken(string token)
         {
-            base.OnNewToken(p0);
+            base.OnNewToken(token);
 
             // Firebase can rotate the token at any time, so each new one is registered with the
             // backend again.
-            Task.Run(() => Veltelio.NextOfKin.PushNotificationService.RegisterPushToken(p0));
+            Task.Run(() => Veltelio.NextOfKin.PushNotificationService.RegisterPushToken(token));
         }
 
         public override void OnMessageReceived(RemoteMessage message)

@@ -19,16 +19,16 @@ namespace Veltelio.NextOfKin.Droid
         public static Drawable GetDrawable(Context context, string fileName)
         {
             Drawable drawable;
-            var fileId = GetDrawableResource(context, fileName);
+            var resourceId = GetDrawableResource(context, fileName);
 
             // From API 28 ImageDecoder is used; older versions fall back to ContextCompat.
             if ((int)Build.VERSION.SdkInt >= 28)
             {
-                drawable = ImageDecoder.DecodeDrawable(ImageDecoder.CreateSource(context.Resources, fileId));
+                drawable = ImageDecoder.DecodeDrawable(ImageDecoder.CreateSource(context.Resources, resourceId));
             }
             else
             {
-                drawable = ContextCompat.GetDrawable(context, fileId);
+                drawable = ContextCompat.GetDrawable(context, resourceId);
             }
 
             return drawable;

@@ -34,7 +34,7 @@ namespace Veltelio.NextOfKin.Droid
         {
             get
             {
-                var location = default(Location);
+                Location location = null;
                 // Both listeners must exist; the one with the smaller time-adjusted accuracy value
                 // is chosen, so a lower value means a better fix.
                 if (_gps != null && _network != null)

@@ -30,8 +30,7 @@ namespace Veltelio.NextOfKin.Droid
         {
             try
             {
-                FirebaseMessaging firebaseInstance = FirebaseMessaging.Instance;
-                firebaseInstance.DeleteToken();
+                FirebaseMessaging.Instance.DeleteToken();
                 return true;
             }
             catch (Exception ex)
@@ -58,10 +57,9 @@ namespace Veltelio.NextOfKin.Droid
         {
             Task.Run(() =>
             {
-                FirebaseMessaging firebaseInstance = FirebaseMessaging.Instance;
                 // The token is delivered asynchronously to FirebaseInstanceListener, which
                 // registers it with the backend.
-                firebaseInstance.GetToken().AddOnCompleteListener(new FirebaseInstanceListener());
+                FirebaseMessaging.Instance.GetToken().AddOnCompleteListener(new FirebaseInstanceListener());
             });
         }
 

@@ -44,7 +44,6 @@ namespace Veltelio.NextOfKin.Droid
         /// </summary>
         public override void OnBackPressed()
         {
-            return;
         }
         #endregion
     }
