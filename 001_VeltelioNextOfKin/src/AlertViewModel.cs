@@ -12,7 +12,7 @@ namespace Veltelio.NextOfKin
     public class AlertViewModel : BasePageViewModel
     {
         private bool _isEnabled;
-        private long _modelId;
+        private long _savedId;
         private DeviceEventSetup _model;
         private string _deviceSerialNumber;
         private bool[] _warningOnDays;
@@ -59,7 +59,7 @@ namespace Veltelio.NextOfKin
             {
                 _isEnabled = true;
             }
-            _modelId = model.Id;
+            _savedId = model.Id;
         }
 
         public DeviceEventSetup Model
@@ -180,13 +180,13 @@ namespace Veltelio.NextOfKin
 
         public void DisplayDeleteError(Exception ex, string message)
         {
-            var ae = ex as ApiException;
+            var apiException = ex as ApiException;
             // A 403 from the server gets a rule-specific message instead of the generic server
             // text.
-            if ((ae != null) && (ae.Error.Status == (int)HttpStatusCode.Forbidden))
+            if ((apiException != null) && (apiException.Error.Status == (int)HttpStatusCode.Forbidden))
             {
-                ae.Error.Message = message;
-                DisplayError(AppResources.IllegalAction, ae.Error);
+                apiException.Error.Message = message;
+                DisplayError(AppResources.IllegalAction, apiException.Error);
             }
             else
             {
@@ -211,17 +211,17 @@ namespace Veltelio.NextOfKin
         {
             // The server id is saved for the swap in SetIsEnabledDirty. The model gets a negative
             // Id, so later updates go to the local file instead of the server.
-            var temp = _modelId = Model.Id;
-            Model.Id = -Math.Abs(temp);
+            var serverId = _savedId = Model.Id;
+            Model.Id = -Math.Abs(serverId);
 
-            await DeleteInternalAsync(temp).ConfigureAwait(false);
+            await DeleteInternalAsync(serverId).ConfigureAwait(false);
 
             AlertsViewModel.Current?.Disable(this);
         }
 
         private async Task EnableInternalAsync()
         {
-            _modelId = Model.Id;
+            _savedId = Model.Id;
             // Id 0 makes the update create the rule anew on the server, and the new id is taken
             // from the response.
             Model.Id = 0;
@@ -263,8 +263,8 @@ namespace Veltelio.NextOfKin
             _isEnabled = value;
 
             var temp = Model.Id;
-            Model.Id = _modelId;
-            _modelId = temp;
+            Model.Id = _savedId;
+            _savedId = temp;
         }
 
         public async Task<bool> DeleteAsync()

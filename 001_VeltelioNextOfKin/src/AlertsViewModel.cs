@@ -55,15 +55,15 @@ namespace Veltelio.NextOfKin
             var items = new List<AlertViewModel>();
             var models = new List<DeviceEventSetup>();
 
-            DeviceEventSetup[] array = null;
+            DeviceEventSetup[] setups = null;
             using (var api = new ApiService(App.User))
             {
-                array = await api.GetDeviceEventSetupsAsync(_deviceSerialNumber).ConfigureAwait(false);
+                setups = await api.GetDeviceEventSetupsAsync(_deviceSerialNumber).ConfigureAwait(false);
             }
 
-            if (array != null)
+            if (setups != null)
             {
-                models.AddRange(array);
+                models.AddRange(setups);
             }
 
             // The local file is read only on the first load; later refreshes reuse the in-memory
@@ -72,10 +72,10 @@ namespace Veltelio.NextOfKin
             {
                 _disabledItems = new List<DeviceEventSetup>();
 
-                array = FileManager.Read<DeviceEventSetup[]>(DisabledItemsDirectoryName, _disabledItemsFileName);
-                if (array != null)
+                setups = FileManager.Read<DeviceEventSetup[]>(DisabledItemsDirectoryName, _disabledItemsFileName);
+                if (setups != null)
                 {
-                    _disabledItems.AddRange(array);
+                    _disabledItems.AddRange(setups);
                 }
             }
             models.AddRange(_disabledItems);
@@ -204,10 +204,10 @@ namespace Veltelio.NextOfKin
         {
             lock (ItemsSyncRoot)
             {
-                var source = _disabledItems.IndexOf(viewModel.Model);
-                if (source > -1)
+                var index = _disabledItems.IndexOf(viewModel.Model);
+                if (index > -1)
                 {
-                    _disabledItems[source] = viewModel.Model;
+                    _disabledItems[index] = viewModel.Model;
                 }
                 else
                 {

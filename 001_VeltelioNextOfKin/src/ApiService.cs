@@ -15,7 +15,7 @@ namespace Veltelio.NextOfKin
 	/// </summary>
 	public class ApiService : IDisposable
 	{
-		private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
+		private static readonly TimeSpan RequestTimeout = TimeSpan.FromSeconds(30);
 
 		private readonly UserCredentials _user;
 		private readonly HttpClient _client;
@@ -32,7 +32,7 @@ namespace Veltelio.NextOfKin
 			_client = new HttpClient(handler)
 			{
 				BaseAddress = new Uri(string.Format(Config.ApiUrlFormat, string.IsNullOrWhiteSpace(user.ApiHost) ? Config.ApiHost : user.ApiHost.Trim())),
-				Timeout = Timeout
+				Timeout = RequestTimeout
 			};
 
 			if (!string.IsNullOrEmpty(user.Username))
@@ -152,7 +152,7 @@ namespace Veltelio.NextOfKin
 
 		public Task StartTrackingAsync(string deviceSerialNumber) => PostAsync($"devices/{Escape(deviceSerialNumber)}/tracking");
 
-		public Task StartFineMeAsync(string deviceSerialNumber) => PostAsync($"devices/{Escape(deviceSerialNumber)}/findme");
+		public Task StartFindMeAsync(string deviceSerialNumber) => PostAsync($"devices/{Escape(deviceSerialNumber)}/findme");
 
 		public Task<Notification[]> GetPushNotificationsAsync() => GetAsync<Notification[]>("notifications");
 

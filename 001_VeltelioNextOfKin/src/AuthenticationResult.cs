@@ -11,7 +11,7 @@ namespace Veltelio.NextOfKin
 		public string AuthenticationTypeString { get; set; }
 
 		[JsonProperty(PropertyName = "loginType")]
-		public UserType AuthenticationLoginTypeString { get; set; }
+		public UserType LoginType { get; set; }
 
 		[JsonProperty(PropertyName = "market")]
 		public string UserMarketString { get; set; }

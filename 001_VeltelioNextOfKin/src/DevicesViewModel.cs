@@ -33,12 +33,12 @@ namespace Veltelio.NextOfKin
             var devices = DeviceLoader.Devices;
             if (devices != null)
             {
-                var tmp = new List<DeviceViewModel>();
+                var list = new List<DeviceViewModel>();
                 foreach (var d in devices)
                 {
-                    tmp.Add(new DeviceViewModel(d));
+                    list.Add(new DeviceViewModel(d));
                 }
-                viewModels = tmp.ToArray();
+                viewModels = list.ToArray();
             }
 
             return Task.FromResult(viewModels);

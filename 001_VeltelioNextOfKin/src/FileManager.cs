@@ -34,16 +34,16 @@ namespace Veltelio.NextOfKin
 
 		public static string Read(string fileName)
 		{
-			string settings = null;
+			string content = null;
 			var fileStorage = IsolatedStorageFile.GetUserStoreForApplication();
 
 			if (fileStorage.FileExists(fileName))
 			{
 				using (var streamReader = new StreamReader(fileStorage.OpenFile(fileName, FileMode.Open, FileAccess.Read)))
-					settings = streamReader.ReadToEnd();
+					content = streamReader.ReadToEnd();
 			}
 
-			return settings;
+			return content;
 		}
 
 		public static T Read<T>(string fileName)

@@ -80,11 +80,11 @@ namespace Veltelio.NextOfKin
 			var url = await AuthenticateAsync(state.StartUrl);
 
 			// Checks if result is an error
-			var result = new AuthorizeResponse(url);
+			var authorizeResponse = new AuthorizeResponse(url);
 			LoginResult loginResult;
 
-			if (result.IsError)
-				loginResult = new LoginResult(result.Error, result.ErrorDescription);
+			if (authorizeResponse.IsError)
+				loginResult = new LoginResult(authorizeResponse.Error, authorizeResponse.ErrorDescription);
 			else
 				loginResult = await oidcClient.ProcessResponseAsync(url, state);
 

@@ -10,7 +10,7 @@ namespace Veltelio.NextOfKin
 {
 	public class LoginViewModel : BasePageViewModel
 	{
-		private int _versionTapCount;
+		private int _logoTapCount;
 		private UserCredentials _user;
 		private string _username;
 		private string _password;
@@ -37,11 +37,11 @@ namespace Veltelio.NextOfKin
 			// Every seventh tap toggles debug mode and restarts the count.
 			LogoTapCommand = new Command(() =>
 			{
-				_versionTapCount++;
-				if (_versionTapCount == 7)
+				_logoTapCount++;
+				if (_logoTapCount == 7)
 				{
 					AppSettings.IsDebugEnabled = !AppSettings.IsDebugEnabled;
-					_versionTapCount = 0;
+					_logoTapCount = 0;
 				}
 			});
 		}
@@ -185,7 +185,7 @@ namespace Veltelio.NextOfKin
 				authenticationResult = await AuthenticationManager.AuthenticateAsync(_user).ConfigureAwait(false);
 				// The server's login type overrides the one sent, so stored credentials carry the
 				// type the server reports.
-				_user.UserType = authenticationResult.AuthenticationLoginTypeString;
+				_user.UserType = authenticationResult.LoginType;
 				App.UserMarket = authenticationResult.UserMarketString;
 			}
 			catch (Exception ex)

@@ -24,10 +24,10 @@ namespace Veltelio.NextOfKin
 
         void OnButtonClicked(object sender, EventArgs e)
         {
-            var commad = (sender as Button).CommandParameter;
+            var commandParameter = (sender as Button).CommandParameter;
             // CommandParameter values come from the XAML: 0 devices, 3 notifications, 1 settings,
             // 2 privacy, 4 console, 100 logout.
-            var index = Convert.ToInt32(commad, CultureInfo.InvariantCulture);
+            var index = Convert.ToInt32(commandParameter, CultureInfo.InvariantCulture);
             MenuItemClicked?.Invoke(sender, index);
         }
 

@@ -26,9 +26,9 @@ namespace Veltelio.NextOfKin
             ChangeDetail(pageId);
         }
 
-        private void OnMenuItemClicked(object sender, int e)
+        private void OnMenuItemClicked(object sender, int pageId)
         {
-            ChangeDetail(e);
+            ChangeDetail(pageId);
         }
 
         private void ChangeDetail(int pageId)

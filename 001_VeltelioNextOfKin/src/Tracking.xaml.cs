@@ -73,7 +73,7 @@ namespace Veltelio.NextOfKin
         private void InitializeMap()
         {
             // Street map is used when there are no user settings or no saved type.
-            var maptype = App.UserSettings?.MapType ?? Xamarin.Forms.Maps.MapType.Street;
+            var mapType = App.UserSettings?.MapType ?? Xamarin.Forms.Maps.MapType.Street;
 
             // When the device has no stored coordinates, the map is built with its default
             // position.
@@ -82,11 +82,11 @@ namespace Veltelio.NextOfKin
             {
                 var position = new Xamarin.Forms.Maps.Position((double)_deviceViewModel.Model.Latitude, (double)_deviceViewModel.Model.Longitude);
 
-                MapView = new CustomMap(position) { VerticalOptions = LayoutOptions.FillAndExpand, MapType = maptype };
+                MapView = new CustomMap(position) { VerticalOptions = LayoutOptions.FillAndExpand, MapType = mapType };
             }
             else
             {
-                MapView = new CustomMap() { VerticalOptions = LayoutOptions.FillAndExpand, MapType = maptype };
+                MapView = new CustomMap() { VerticalOptions = LayoutOptions.FillAndExpand, MapType = mapType };
             }
 
             MapLayout.Children.Add(MapView);
@@ -174,7 +174,7 @@ namespace Veltelio.NextOfKin
                 // This must be read before the clears below. It is true only when the map had
                 // neither pins nor route, so the fit-to-all-points step runs once on the first
                 // draw.
-                var updatedMap = !MapView.Pins.Any() && !MapView.Route.Any();
+                var mapWasEmpty = !MapView.Pins.Any() && !MapView.Route.Any();
 
                 MapView.Pins.Clear();
                 MapView.Route.Clear();
@@ -201,7 +201,7 @@ namespace Veltelio.NextOfKin
                     if (devicePinIsUpdated) MapView.MoveToPosition(_devicePin.Pin.Position, _devicePin.Accuracy / 1000);
                 }
 
-                if (updatedMap)
+                if (mapWasEmpty)
                 {
                     var positions = new List<CustomPin>(MapView.Route);
                     positions.AddRange(MapView.Pins);
@@ -293,7 +293,7 @@ namespace Veltelio.NextOfKin
             try
             {
                 using (var api = new ApiService(App.User))
-                    await api.StartFineMeAsync(_deviceViewModel.Model.SerialNumber).ConfigureAwait(false);
+                    await api.StartFindMeAsync(_deviceViewModel.Model.SerialNumber).ConfigureAwait(false);
 
                 // The button is disabled, on the main thread, only after the request succeeds. A
                 // failure is shown, and the button stays available for another try.

@@ -10,7 +10,7 @@ namespace Veltelio.NextOfKin
 		private const string PhoneFileName = "Phone";
 		private const string PinFileName = "Pin";
 		private const string ApiHostFileName = "ApiHost";
-		private const string UserType = "UserType";
+		private const string UserTypeFileName = "UserType";
 		private const string SecureStorageKey = "UserCredential";
 
 
@@ -32,9 +32,9 @@ namespace Veltelio.NextOfKin
 			var phone = FileManager.Read(PhoneFileName);
 			var pin = FileManager.Read(PinFileName);
 			var apiHost = FileManager.Read(ApiHostFileName);
-			var user = FileManager.Read<UserType>(UserType);
+			var userType = FileManager.Read<UserType>(UserTypeFileName);
 
-			return string.IsNullOrEmpty(phone) || string.IsNullOrEmpty(pin) ? null : new UserCredentials(phone, pin, apiHost, user);
+			return string.IsNullOrEmpty(phone) || string.IsNullOrEmpty(pin) ? null : new UserCredentials(phone, pin, apiHost, userType);
 		}
 
 		public static async Task StoreCredentialsAsync(UserCredentials credential)
@@ -63,7 +63,7 @@ namespace Veltelio.NextOfKin
 			FileManager.Write(PhoneFileName, credential?.Username);
 			FileManager.Write(PinFileName, credential?.Password);
 			FileManager.Write(ApiHostFileName, credential?.ApiHost);
-			FileManager.Write(UserType, credential?.UserType);
+			FileManager.Write(UserTypeFileName, credential?.UserType);
 		}
 	}
 }
