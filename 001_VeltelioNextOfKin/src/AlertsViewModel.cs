@@ -96,7 +96,7 @@ namespace Veltelio.NextOfKin
             {
                 // At most five rules per device, enabled and disabled together. A null Items gives
                 // a null comparison, which counts as false and turns adding off.
-                IsAddingEnabled = (Items?.Count < 5);
+                IsAddingEnabled = (Items?.Count < AppSettings.MaxAlertsNumber);
             }
         }
 

@@ -5,7 +5,7 @@ namespace Veltelio.NextOfKin
 {
 	public static class AppSettings
 	{
-		private const string SharedPreferencesName = "group.no.veltelio.safecall.nextofkin";
+		private const string SharedPreferencesName = Config.AppGroup;
 
 		public const int ConsoleOutputMaxLines = 500;
 		public const double OldPositionTimeoutInMinutes = 10d;

@@ -34,7 +34,7 @@ namespace Veltelio.NextOfKin
 
 		public static async Task<UserCredentials> SingleSignOnAsync(string apiHost, string url)
 		{
-			var authUrl = url + (url.IndexOf("?", StringComparison.OrdinalIgnoreCase) > -1 ? "&" : "?") + "RelayState=callbacksafecall";
+			var authUrl = url + (url.IndexOf("?", StringComparison.OrdinalIgnoreCase) > -1 ? "&" : "?") + "RelayState=" + Config.SingleSignOnCallbackUrlId;
 			var authResult = await WebAuthenticator.AuthenticateAsync(new Uri(authUrl), new Uri(CallbackUrl));
 
 			UserCredentials user = null;
@@ -55,6 +55,6 @@ namespace Veltelio.NextOfKin
 			return user;
 		}
 
-		public static readonly string CallbackUrl = "no.veltelio.safecall.nextofkin" + Uri.SchemeDelimiter + "callback";
+		public static readonly string CallbackUrl = Config.CallbackUrlScheme + Uri.SchemeDelimiter + Config.CallbackUrlHost;
 	}
 }

@@ -62,7 +62,7 @@ namespace Veltelio.NextOfKin
         {
             // Falls back to fresh settings when none are loaded, and stores them back on App so
             // later reads see the new map type.
-            var settings = (App.UserSettings != null) ? App.UserSettings : new UserSettings();
+            var settings = App.UserSettings ?? new UserSettings();
             settings.MapType = MapType;
             UserSettingsManager.StoreSettings(settings);
             App.UserSettings = settings;

@@ -173,9 +173,9 @@ namespace Veltelio.NextOfKin
 			{
 				// PositionTime is treated as UTC here and when it is formatted.
 				var timeSpan = DateTime.UtcNow - PositionTime.Value;
-				if (timeSpan.TotalMinutes > 10)
+				if (timeSpan.TotalMinutes > AppSettings.OldPositionTimeoutInMinutes)
 				{
-					if (timeSpan.TotalMinutes > 20)
+					if (timeSpan.TotalMinutes > AppSettings.OldPositionTimeout2InMinutes)
 					{
 						if (PinType != CustomPinType.Red && PinType != CustomPinType.Blue)
 						{

@@ -234,7 +234,7 @@ namespace Veltelio.NextOfKin
 					// positionTime is compared with UtcNow, so it must be in UTC or the age is off
 					// by the local offset.
 					var duration = DateTime.UtcNow - positionTime.Value;
-					if (duration.TotalMinutes > 10)
+					if (duration.TotalMinutes > AppSettings.OldPositionTimeoutInMinutes)
 					{
 						StatusImageVisible = true;
 						StatusDurationColor = grayColor;

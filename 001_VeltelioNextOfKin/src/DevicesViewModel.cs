@@ -13,11 +13,6 @@ namespace Veltelio.NextOfKin
 
         private DeviceLoader _deviceLoader;
 
-        public DevicesViewModel()
-            : base()
-        {
-        }
-
         private async void OnDevicesUpdated(object sender, System.EventArgs e)
         {
             // The loaded data is copied into the static DeviceLoader.Devices, which GetItemsAsync

@@ -54,7 +54,7 @@ namespace Veltelio.NextOfKin
 			var options = new OidcClientOptions
 			{
 				Authority = AppSettings.IdPortenEndpointUrl,
-				ClientId = "",
+				ClientId = Config.IdPortenClientId,
 				LoadProfile = false,
 				RedirectUri = AuthenticationManager.CallbackUrl,
 				Scope = "openid",

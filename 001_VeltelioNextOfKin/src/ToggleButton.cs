@@ -19,7 +19,7 @@ namespace Veltelio.NextOfKin
             nameof(OffImage),
             typeof(FileImageSource),
             typeof(ToggleButton),
-            default(FileImageSource),
+            null,
             defaultBindingMode: BindingMode.TwoWay,
             propertyChanged: OffImageChanged);
 
@@ -27,7 +27,7 @@ namespace Veltelio.NextOfKin
             nameof(OnImage),
             typeof(FileImageSource),
             typeof(ToggleButton),
-            default(FileImageSource),
+            null,
             defaultBindingMode: BindingMode.TwoWay,
             propertyChanged: OnImageChanged);
 

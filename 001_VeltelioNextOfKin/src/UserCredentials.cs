@@ -1,5 +1,4 @@
 using Veltelio.NextOfKin.Enums;
-using System.Runtime.InteropServices;
 
 namespace Veltelio.NextOfKin
 {
@@ -10,7 +9,7 @@ namespace Veltelio.NextOfKin
 		public string ApiHost { get; set; }
 		public UserType UserType { get; set; }
 
-		public UserCredentials(string username, string password, string apiHost, [Optional] UserType userType)
+		public UserCredentials(string username, string password, string apiHost, UserType userType = UserType.nextOfKin)
 		{
 			Username = username;
 			Password = password;
