@@ -89,17 +89,17 @@ namespace AndroidX.Core.App
 
 		public class Builder : Java.Lang.Object
 		{
-			readonly Notification _n = new Notification();
+			readonly Notification _notification = new Notification();
 			public Builder(Context context, string channelId) { }
 			public Builder SetSmallIcon(int icon) => this;
-			public Builder SetLargeIcon(Bitmap icon) { _n.LargeIcon = icon; return this; }
-			public Builder SetContentTitle(string title) { _n.ContentTitle = title; return this; }
-			public Builder SetContentText(string text) { _n.ContentText = text; return this; }
-			public Builder SetAutoCancel(bool autoCancel) { _n.AutoCancel = autoCancel; return this; }
-			public Builder SetContentIntent(PendingIntent intent) { _n.ContentIntent = intent; return this; }
+			public Builder SetLargeIcon(Bitmap icon) { _notification.LargeIcon = icon; return this; }
+			public Builder SetContentTitle(string title) { _notification.ContentTitle = title; return this; }
+			public Builder SetContentText(string text) { _notification.ContentText = text; return this; }
+			public Builder SetAutoCancel(bool autoCancel) { _notification.AutoCancel = autoCancel; return this; }
+			public Builder SetContentIntent(PendingIntent intent) { _notification.ContentIntent = intent; return this; }
 			public Builder SetPriority(int priority) => this;
 			public Builder SetChannelId(string channelId) => this;
-			public Notification Build() => _n;
+			public Notification Build() => _notification;
 		}
 	}
 }

@@ -196,11 +196,11 @@ dev.MapPost("/findme", (HttpContext c, string sn) =>
 
 JsonArray Notes(HttpContext c) => List("notifications", (string)U(c)["username"]);
 api.MapGet("/notifications", (HttpContext c) => Results.Json(new JsonArray(Notes(c).OrderByDescending(n => (long)n["timestamp"]).Select(n => n.DeepClone()).ToArray())));
-IResult Mark(HttpContext c, long id, string flag, bool value)
+IResult Mark(HttpContext c, long id, string field, bool value)
 {
 	var n = Notes(c).FirstOrDefault(x => (long)x["notId"] == id);
 	if (n == null) return Err(404, "Unknown notification");
-	n[flag] = value;
+	n[field] = value;
 	return Results.Ok();
 }
 api.MapPost("/notifications/{id:long}/read", (HttpContext c, long id, bool? value) => Mark(c, id, "read", value ?? true));
@@ -237,7 +237,7 @@ api.MapPost("/push/unregister", async (HttpContext c) =>
 // What the server recorded, for tests and for a look by hand.
 app.MapGet("/state", () => Results.Json(new JsonObject
 {
-	["pushTokens"] = new JsonObject(pushTokens.Select(kv => KeyValuePair.Create(kv.Key, (JsonNode)kv.Value.DeepClone()))),
+	["pushTokens"] = new JsonObject(pushTokens.Select(kv => KeyValuePair.Create(kv.Key, kv.Value.DeepClone()))),
 	["actions"] = actions.DeepClone(),
 	["images"] = new JsonObject(images.Select(kv => KeyValuePair.Create(kv.Key, (JsonNode)kv.Value.Length))),
 	["idportenOutcome"] = idOutcome,

@@ -226,7 +226,7 @@ namespace Phone
 				if (p == null) return;
 				now.Add(p);
 				if (p is FlyoutPage f) { Add(f.Flyout); Add(f.Detail); }
-				else Add(p is FlyoutPage ? null : Shown(p));
+				else Add(Shown(p));
 			}
 			Add(root);
 			foreach (var page in Enumerable.Reverse(_appeared).Except(now).ToList())
@@ -399,7 +399,7 @@ namespace Phone
 			if (map == null) return "[map, not ready]";
 			var sb = new StringBuilder($"[map {(map.MapType == GoogleMap.MapTypeSatellite ? "satellite" : map.MapType == GoogleMap.MapTypeHybrid ? "hybrid" : "normal")}: {map.Markers.Count} markers, {map.Circles.Count} circles, {map.Polylines.Sum(p => p.Points.Count)} route points]");
 			foreach (var marker in map.Markers.Where(m => m.IsInfoWindowShown))
-				sb.Append("\n     info window: " + ViewText(marker.InfoWindow) ?? marker.Title);
+				sb.Append("\n     info window: " + ViewText(marker.InfoWindow));
 			return sb.ToString();
 		}
 
@@ -421,19 +421,19 @@ namespace Phone
 
 		#region Commands
 
-		string Execute(string[] w, string line)
+		string Execute(string[] words, string line)
 		{
-			int N(int i) => int.Parse(w[i]);
-			Control C() => N(1) >= 1 && N(1) <= _controls.Count ? _controls[N(1) - 1] : throw new ArgumentException("no control " + w[1]);
+			int N(int i) => int.Parse(words[i]);
+			Control C() => N(1) >= 1 && N(1) <= _controls.Count ? _controls[N(1) - 1] : throw new ArgumentException("no control " + words[1]);
 			string Do(Delegate action, Action run)
 			{
-				if (action == null) return $"error: control {w[1]} does not take {w[0]}";
+				if (action == null) return $"error: control {words[1]} does not take {words[0]}";
 				run();
 				return null;
 			}
 			var context = Android.App.Application.Context;
 			var map = _map?.NativeMap;
-			switch (w[0])
+			switch (words[0])
 			{
 				case "tap": return Do(C().Tap, () => C().Tap());
 				case "long": return Do(C().Long, () => C().Long());
@@ -459,12 +459,12 @@ namespace Phone
 						alert = _alerts.FirstOrDefault() ?? throw new InvalidOperationException("no alert");
 						_alerts.RemoveAt(0);
 					}
-					alert.SetResult(w[0] == "yes" || (w[0] == "ok" && alert.Accept != null));
+					alert.SetResult(words[0] == "yes" || (words[0] == "ok" && alert.Accept != null));
 					return null;
 				case "gps":
-					var fix = new Location(w.Length > 4 && w[4] == "network" ? LocationManager.NetworkProvider : LocationManager.GpsProvider)
+					var fix = new Location(words.Length > 4 && words[4] == "network" ? LocationManager.NetworkProvider : LocationManager.GpsProvider)
 					{
-						Latitude = Num(w[1]), Longitude = Num(w[2]), Accuracy = (float)Num(w[3]), Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()
+						Latitude = Num(words[1]), Longitude = Num(words[2]), Accuracy = (float)Num(words[3]), Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()
 					};
 					((LocationManager)context.GetSystemService(Context.LocationService)).Report(fix);
 					return null;

@@ -17,7 +17,7 @@ using ANotificationManager = Android.App.NotificationManager;
 
 namespace Veltelio.NextOfKin.Tests
 {
-	/// <summary>Jobs 19-23: push, map markers, phone position, language and control look on Android.</summary>
+	/// <summary>The README's jobs 19-23: push, map markers, phone position, language and control look on Android.</summary>
 	[Collection("phone")]
 	public class AndroidJobsTests
 	{

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Veltelio.NextOfKin.Tests
 {
-	/// <summary>Jobs 10-18 on the screen (devices, map, device tabs, notifications, settings, console,
+	/// <summary>The README's jobs 10-18 on the screen (devices, map, device tabs, notifications, settings, console,
 	/// logout), then the view model and service rules they rest on.</summary>
 	[Collection("phone")]
 	public class DeviceJobsTests
@@ -99,8 +99,7 @@ namespace Veltelio.NextOfKin.Tests
 			_phone.Do("back", "Home unit");
 			Assert.DoesNotContain("[button]", _phone.Tap("Home unit", "[tab*] Tracking\n  2. [tab] Logs"));
 			_phone.Do("back", "Grandpa's button");
-			var screen = _phone.Tap("Grandpa's button", "button_camera.png");
-			Assert.DoesNotContain("[map", screen);
+			Assert.DoesNotContain("[map", _phone.Tap("Grandpa's button", "button_camera.png"));
 			Directory.CreateDirectory(Path.Combine(PhoneFixture.Home, "pictures"));
 			File.WriteAllBytes(Path.Combine(PhoneFixture.Home, "pictures", "p.png"), Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4z8AAAAMBAQDJ/pLvAAAAAElFTkSuQmCC"));
 			_phone.Tap("button_camera.png", "Gallery");
@@ -278,7 +277,7 @@ namespace Veltelio.NextOfKin.Tests
 		{
 			_phone.SignIn();
 			var serverCount = Rules("VT-1001").Length;
-			foreach (var (disabled, adding) in new[] { (4 - serverCount, true), (5 - serverCount, false) })
+			foreach (var (disabled, adding) in new[] { (AppSettings.MaxAlertsNumber - 1 - serverCount, true), (AppSettings.MaxAlertsNumber - serverCount, false) })
 			{
 				FileManager.Write("DeviceEventSetup", "Device_1001", Enumerable.Range(1, disabled).Select(i => new DeviceEventSetup { Id = -100 - i, Name = "Off " + i }).ToArray());
 				var alerts = new AlertsViewModel(1001, "VT-1001");

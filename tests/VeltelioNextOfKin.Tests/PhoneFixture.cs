@@ -83,7 +83,7 @@ namespace Veltelio.NextOfKin.Tests
 
 		public string Do(string command, string text = null)
 		{
-			var screen = Phone.Run(command);
+			Phone.Run(command);
 			if (text != null)
 				Assert.True(Phone.WaitFor(text, 15), $"'{text}' not shown after '{command}':\n{Phone.Text}");
 			return Phone.Text;

@@ -13,7 +13,7 @@ using Xunit;
 namespace Veltelio.NextOfKin.Tests
 {
 	/// <summary>
-	/// Jobs 1-9 of the plan (start, sign-in, privacy policy, menu) on the phone, and the login rules.
+	/// The README's jobs 1-9 (start, sign-in, privacy policy, menu) on the phone, and the login rules.
 	/// </summary>
 	[Collection("phone")]
 	public class StartAndLoginTests
