@@ -423,13 +423,10 @@ namespace Phone
 
 		string Execute(string[] words, string line)
 		{
+			// The command acts on the screen as it is now: a list may have been reset since the last redraw.
+			Compute();
 			int N(int i) => int.Parse(words[i]);
-			Control C()
-			{
-				// The controls of the screen as it is now: a list may have been reset since the last redraw.
-				Compute();
-				return N(1) >= 1 && N(1) <= _controls.Count ? _controls[N(1) - 1] : throw new ArgumentException("no control " + words[1]);
-			}
+			Control C() => N(1) >= 1 && N(1) <= _controls.Count ? _controls[N(1) - 1] : throw new ArgumentException("no control " + words[1]);
 			string Do(Delegate action, Action run)
 			{
 				if (action == null) return $"error: control {words[1]} does not take {words[0]}";
